@@ -170,7 +170,7 @@ public class APFWHistoryService : System.Web.Services.WebService
 
                      try
                      {
-                        OpenDatabase(framework, openOnFailInfo.UserName, openOnFailInfo.Password, openOnFailInfo.Host, openOnFailInfo.Database, openOnFailInfo);
+                        OpenDatabase(framework, username, password, host, database, openOnFailInfo);
 
                         if (!framework.IsLoggedOn)
                            throw new NotLoggedOnException();
