@@ -254,7 +254,7 @@ namespace Act.Framework.SupplementalFiles
 		public string DisplayName { get; internal set; }
 	}
 
-	public class SupplementalFileManager
+	public partial class SupplementalFileManager
 	{
 		readonly ActFramework framework;
 		internal SupplementalFileManager(ActFramework framework) { this.framework = framework; }

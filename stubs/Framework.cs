@@ -16,7 +16,7 @@ using Act.Framework.SupplementalFiles;
 namespace Act.Framework
 {
 	/// <summary>An open database file, shared by every ActFramework of the process.</summary>
-	internal class CrmDatabase
+	internal partial class CrmDatabase
 	{
 		static readonly Dictionary<string, CrmDatabase> open = new Dictionary<string, CrmDatabase>(StringComparer.OrdinalIgnoreCase);
 
@@ -86,6 +86,9 @@ namespace Act.Framework
 		static readonly Dictionary<string, Role> roles = new Dictionary<string, Role>(StringComparer.OrdinalIgnoreCase);
 		public string Name { get; private set; }
 
+		/// <summary>Administrators and managers may use every feature, other roles none of the database ones.</summary>
+		public bool CanI(object feature) => this.Name == "Administrator" || this.Name == "Manager";
+
 		internal static Role Get(string name)
 		{
 			name = name ?? "Standard";
@@ -117,7 +120,8 @@ namespace Act.Framework
 		readonly ActFramework framework;
 		internal UserPreferences(ActFramework framework) { this.framework = framework; }
 
-		internal XElement Find(string key) => this.framework.Db.Section("preferences").Elements().FirstOrDefault(e => (string)e.Attribute("name") == key);
+		internal IEnumerable<XElement> All() => this.framework.Db.Section("preferences").Elements();
+		internal XElement Find(string key) => this.All().FirstOrDefault(e => (string)e.Attribute("name") == key);
 
 		public string GetStringValue(string key, string defaultValue) => (string)this.Find(key)?.Attribute("value") ?? defaultValue;
 		public bool GetBoolValue(string key, bool defaultValue) => bool.Parse(this.GetStringValue(key, defaultValue.ToString()));
@@ -139,11 +143,18 @@ namespace Act.Framework
 
 	public class PreferenceManager
 	{
-		internal PreferenceManager(ActFramework framework) { this.UserPreferences = new UserPreferences(framework); }
+		internal PreferenceManager(ActFramework framework)
+		{
+			this.UserPreferences = new UserPreferences(framework);
+			this.UserPreferencesDB = new UserPreferencesDB(this.UserPreferences);
+		}
+
 		public UserPreferences UserPreferences { get; }
+		/// <summary>The database's preferences: one store with the user preferences saved to the database.</summary>
+		public UserPreferencesDB UserPreferencesDB { get; }
 	}
 
-	public class ActFramework : IDisposable
+	public partial class ActFramework : IDisposable
 	{
 		internal CrmDatabase Db;
 

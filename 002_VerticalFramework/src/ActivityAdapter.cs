@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Diagnostics;
+using Trace = System.Diagnostics.Trace;
 using System.Drawing;
 
 using Act.Framework;

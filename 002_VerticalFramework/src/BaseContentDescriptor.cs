@@ -134,7 +134,7 @@ namespace Vertical.Framework
 			return rsrcVal;
 		}
 
-		public bool AllPropertiesHaveValues(string[] PropertyNames)
+		public bool AllPropertiesHaveValues(params string[] PropertyNames)
 		{
 			bool result = true;
 			foreach (string propertyName in PropertyNames)

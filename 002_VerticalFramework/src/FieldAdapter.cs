@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Specialized;
 using System.Diagnostics;
+using Trace = System.Diagnostics.Trace;
 using System.Text.RegularExpressions;
 using Act.Framework.Database;
 using Act.Framework;
@@ -124,7 +125,7 @@ namespace Vertical.Framework
 			if (fieldDescriptor.AllPropertiesHaveValues("name", "recordtype", "fielddatatype", "tablename"))
 			{
 				string recordType = (string) values["recordtype"];
-				Enum parsedEnum = Enum.Parse(typeof (FieldDataType), (string) values["fielddatatype"], true);
+				Enum parsedEnum = (Enum) Enum.Parse(typeof (FieldDataType), (string) values["fielddatatype"], true);
 				FieldDataType dataType = (FieldDataType) parsedEnum;
 				tablename = (string) values["tablename"];
 				fieldname = (string) values["name"];

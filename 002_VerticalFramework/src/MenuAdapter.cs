@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Diagnostics;
+using Trace = System.Diagnostics.Trace;
 using System.Drawing;
 using System.Xml;
 
