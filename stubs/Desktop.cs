@@ -68,6 +68,7 @@ namespace Act.UI
 			CommandBar menuBar = new CommandBar();
 			foreach (string menu in new[] { "file", "edit", "view", "lookup", "schedule", "write", "reports", "tools", "help" })
 				menuBar.ControlCollection.Add(new CommandBarButton(menu, menu, null, Menu + menu, string.Empty));
+			menuBar.ControlCollection[Menu + "reports"].AddSubItem(new CommandBarButton("Contact Report...", "Print a contact report", null, Menu + "reports/contactreport", string.Empty));
 			menuBar.ControlCollection[Menu + "schedule"].AddSubItem(new CommandBarButton("Activity Series...", "Schedule an activity series", null, Menu + "schedule/scheduleactivityseries", string.Empty));
 			this.bars[this.CONNECTED_MENUBAR] = menuBar;
 		}

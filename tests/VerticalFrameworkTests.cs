@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Act.Framework;
+using Act.UI;
+using Act.UI.Core;
+using SampleVertical;
+using Vertical.Framework;
+using Vertical.Framework.SchemaUpdate.UI;
+using Xunit;
+
+namespace Tests
+{
+	public class VerticalFrameworkTests : ServiceFixture
+	{
+		const string Orders = "act-ui://sample/reports/orders", Website = "act-ui://sample/help/website";
+		readonly ActApplication host = new ActApplication();
+		readonly SampleContentManager plugin = new SampleContentManager();
+		readonly List<ContentManager.FailureResult> failures = new List<ContentManager.FailureResult>();
+		static readonly List<string> messageBoxes = new List<string>();
+		static readonly Timer closer = new Timer { Interval = 50 };
+
+		/// <summary>Closes each message box the vertical shows, so that no test waits for a click.</summary>
+		static VerticalFrameworkTests()
+		{
+			closer.Tick += (sender, e) =>
+			{
+				foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+				{
+					messageBoxes.Add(form.Text);
+					form.Close();
+				}
+			};
+		}
+
+		public VerticalFrameworkTests()
+		{
+			// The program hosts one plug-in per process: the trace listener of an earlier test's plug-in is closed.
+			CloseTraceLog();
+			File.Delete(TraceLog);
+			this.plugin.ContentCreateFailed += (result, ex) => this.failures.Add(result);
+			this.host.LoadPlugin(this.plugin);
+			messageBoxes.Clear();
+			closer.Start();
+		}
+
+		static readonly string TraceLog = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ACT/Log Files/Sample Vertical", Environment.UserName + "-Trace.log");
+		static void CloseTraceLog()
+		{
+			foreach (System.Diagnostics.TraceListener listener in System.Diagnostics.Trace.Listeners.OfType<VerticalTraceListener>().ToList())
+			{
+				System.Diagnostics.Trace.Listeners.Remove(listener);
+				listener.Dispose();
+			}
+		}
+
+		CrmDatabase Db => this.host.ActFramework.Db;
+		string Preference(string key) => this.host.ActFramework.Preferences.UserPreferences.GetStringValue(key, null);
+		CommandBarControl Menu(string command) => this.host.Explorer.CommandBarCollection[this.host.Explorer.CONNECTED_MENUBAR].ControlCollection[command];
+
+		/// <summary>A copy of the test database already tagged by the sample vertical at schema version 1.0.</summary>
+		void WriteTaggedDatabase() => File.WriteAllText(Path.Combine(this.DataPath, "Tagged.xml"), File.ReadAllText(Path.Combine(this.DataPath, "Test.xml"))
+			.Replace("<preferences>", "<preferences><preference name=\"VERTICAL/SOLUTION\" value=\"SAMPLE\" /><preference name=\"VERTICAL/SCHEMAVERSION\" value=\"1.0\" />"));
+
+		[Fact]
+		public void LoadBrandsTheWindowWritesTheTraceLogAndRegistersTheNonDatabaseProviders()
+		{
+			Assert.Equal("Sample Vertical", this.host.Text);
+			Assert.Equal(16, this.host.Icon.Width);
+			this.host.Text = "ACT! - Sales";
+			Assert.Equal("Sample Vertical - Sales", this.host.Text);
+			Assert.Equal(new[] { "Menus", "Dialogs" }, this.plugin.ProviderCache.Values.Cast<BaseProvider>().Select(p => p.Name));
+			this.host.Explorer.ResetBars();
+			CloseTraceLog();
+			Assert.Contains("Menu content entered", File.ReadAllText(TraceLog));
+		}
+
+		[Fact]
+		public void LogonToAnUntaggedDatabaseCreatesTheContentUnderTheLockAndTagsIt()
+		{
+			this.host.LogOn("Chris Huffman", "secret", "Test");
+			Assert.Equal(new[] { "TBL_CONTACT", "CUST_Orders" }, this.host.ActFramework.Tables.GetTables(RecordType.Contact).Select(t => t.TableName));
+			Assert.Equal("SAMPLE", this.Preference("VERTICAL/SOLUTION"));
+			Assert.Equal("1.1", this.Preference("VERTICAL/SCHEMAVERSION"));
+			Assert.Equal("EstablishConversionSettings: EstablishConversionSettings DB_NAME=Test (timeout 3600)", this.Db.Commands[0]);
+			Assert.Contains("CONFIGVALUE = N'0'", this.Db.Commands[1]);
+			Assert.Contains("CONFIGVALUE = N'1'", this.Db.Commands[5]);
+			Assert.Equal(9, this.Db.Commands.Count);
+			Assert.Null(this.Db.LockedBy);
+			ProgressDialog progress = (ProgressDialog)this.plugin.UpdateManager.ProgressDialog;
+			Assert.Equal("Creating Tables...", progress.TaskText);
+			Assert.False(progress.Visible);
+			Assert.True(this.Menu(Orders).Enabled);
+			Assert.Empty(this.failures);
+		}
+
+		[Fact]
+		public void UsersWithoutRightsAndUnlockableDatabasesAreRefused()
+		{
+			this.host.LogOn("Betty Browse", "look", "Test");
+			Assert.Equal(ContentManager.FailureResult.PermissionDenied, Assert.Single(this.failures));
+			Assert.Single(messageBoxes);
+			Assert.Null(this.Preference("VERTICAL/SOLUTION"));
+			this.host.LogOff();
+
+			ActFramework other = new ActFramework();
+			other.LogOn("Betty Browse", "look", "localhost", "Test");
+			other.Database.LockDatabase(DatabaseLockReason.AddField);
+			this.host.LogOn("Chris Huffman", "secret", "Test");
+			Assert.Equal(ContentManager.FailureResult.DbLockUnattainable, this.failures.Last());
+			Assert.Equal(2, messageBoxes.Count);
+			Assert.Null(this.Preference("VERTICAL/SOLUTION"));
+			Assert.Empty(this.Db.Commands);
+		}
+
+		[Fact]
+		public void LogonAndTheHostsDatabaseUpdateApplyPendingSchemaUpdates()
+		{
+			this.WriteTaggedDatabase();
+			string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ACT/Log Files/Tagged.log");
+			this.host.LogOn("Chris Huffman", "secret", "Tagged");
+			Assert.Equal("1.1", this.Preference("VERTICAL/SCHEMAVERSION"));
+			Assert.Contains("CUST_Orders", this.Db.Tables.Select(t => t.TableName));
+			Assert.Empty(this.Db.Commands);
+			Assert.Contains("Schema update 1.1 applied: Tables", File.ReadAllText(log));
+			Assert.Null(this.Db.LockedBy);
+
+			File.Delete(log);
+			this.host.UpdateDatabase();
+			Assert.False(File.Exists(log));
+			this.host.ActFramework.Preferences.UserPreferences.SetStringValue("VERTICAL/SCHEMAVERSION", "1.0", true);
+			this.host.UpdateDatabase();
+			Assert.Equal("1.1", this.Preference("VERTICAL/SCHEMAVERSION"));
+			Assert.True(File.Exists(log));
+		}
+
+		[Fact]
+		public void NewDatabaseGetsItsContentWithoutTheSqlSetup()
+		{
+			this.host.CreateDatabase("Fresh", "Dana Admin", "pw");
+			Assert.Contains("CUST_Orders", this.Db.Tables.Select(t => t.TableName));
+			Assert.Equal("SAMPLE", this.Preference("VERTICAL/SOLUTION"));
+			Assert.Equal("1.1", this.Preference("VERTICAL/SCHEMAVERSION"));
+			Assert.Empty(this.Db.Commands);
+			Assert.Equal("Sample Vertical - Fresh", this.host.Text);
+		}
+
+		[Fact]
+		public void MenusArePlacedEnabledPerDatabaseRunRebuiltAndDisabledOnLogoff()
+		{
+			this.host.LogOn("Betty Browse", "look", "Test");
+			CommandBarControl[] reports = this.Menu("act-ui://com.act/application/menu/reports").SubItems;
+			Assert.Equal(new[] { Orders, "act-ui://com.act/application/menu/reports/contactreport" }, reports.Select(c => c.Command));
+			Assert.True(reports[0].HasSeparator);
+			Assert.NotNull(reports[0].Icon);
+			Assert.Equal("Orders Report", reports[0].Text);
+			Assert.False(this.Menu(Orders).Enabled);
+			Assert.True(this.Menu(Website).Enabled);
+			this.host.LogOff();
+
+			this.host.LogOn("Chris Huffman", "secret", "Test");
+			StringWriter output = new StringWriter();
+			Console.SetOut(output);
+			Assert.True(this.host.RunCommand(Orders));
+			Assert.Equal("Orders report: 2 contact tables", output.ToString().Trim());
+			Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+
+			this.host.Explorer.ResetBars();
+			Assert.True(this.Menu(Orders).Enabled);
+			Assert.Equal(Orders, this.Menu("act-ui://com.act/application/menu/reports").SubItems[0].Command);
+			this.host.LogOff();
+			Assert.False(this.Menu(Orders).Enabled);
+			Assert.False(this.Menu(Website).Enabled);
+			Assert.False(this.host.RunCommand(Website));
+		}
+
+		[Fact]
+		public void HelpAboutShowsTheProductInformation()
+		{
+			AboutDialog about = new AboutDialog();
+			this.host.ShowBrandableDialog(about);
+			Assert.StartsWith("Sample Vertical version 11.1.0.183x201 (", about.ProductInfo);
+			Assert.DoesNotContain("<culturestring>", about.ProductInfo);
+			about.Close();
+		}
+
+		[Fact]
+		public void UnloadDetachesTheHostsEvents()
+		{
+			this.host.UnloadPlugins();
+			this.host.LogOn("Chris Huffman", "secret", "Test");
+			Assert.Null(this.Preference("VERTICAL/SOLUTION"));
+			this.host.Explorer.ResetBars();
+			Assert.Null(this.Menu(Orders));
+		}
+	}
+}
