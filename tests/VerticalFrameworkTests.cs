@@ -13,57 +13,8 @@ using Xunit;
 
 namespace Tests
 {
-	public class VerticalFrameworkTests : ServiceFixture
+	public class VerticalFrameworkTests : VerticalFixture
 	{
-		const string Orders = "act-ui://sample/reports/orders", Website = "act-ui://sample/help/website";
-		readonly ActApplication host = new ActApplication();
-		readonly SampleContentManager plugin = new SampleContentManager();
-		readonly List<ContentManager.FailureResult> failures = new List<ContentManager.FailureResult>();
-		static readonly List<string> messageBoxes = new List<string>();
-		static readonly Timer closer = new Timer { Interval = 50 };
-
-		/// <summary>Closes each message box the vertical shows, so that no test waits for a click.</summary>
-		static VerticalFrameworkTests()
-		{
-			closer.Tick += (sender, e) =>
-			{
-				foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-				{
-					messageBoxes.Add(form.Text);
-					form.Close();
-				}
-			};
-		}
-
-		public VerticalFrameworkTests()
-		{
-			// The program hosts one plug-in per process: the trace listener of an earlier test's plug-in is closed.
-			CloseTraceLog();
-			File.Delete(TraceLog);
-			this.plugin.ContentCreateFailed += (result, ex) => this.failures.Add(result);
-			this.host.LoadPlugin(this.plugin);
-			messageBoxes.Clear();
-			closer.Start();
-		}
-
-		static readonly string TraceLog = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ACT/Log Files/Sample Vertical", Environment.UserName + "-Trace.log");
-		static void CloseTraceLog()
-		{
-			foreach (System.Diagnostics.TraceListener listener in System.Diagnostics.Trace.Listeners.OfType<VerticalTraceListener>().ToList())
-			{
-				System.Diagnostics.Trace.Listeners.Remove(listener);
-				listener.Dispose();
-			}
-		}
-
-		CrmDatabase Db => this.host.ActFramework.Db;
-		string Preference(string key) => this.host.ActFramework.Preferences.UserPreferences.GetStringValue(key, null);
-		CommandBarControl Menu(string command) => this.host.Explorer.CommandBarCollection[this.host.Explorer.CONNECTED_MENUBAR].ControlCollection[command];
-
-		/// <summary>A copy of the test database already tagged by the sample vertical at schema version 1.0.</summary>
-		void WriteTaggedDatabase() => File.WriteAllText(Path.Combine(this.DataPath, "Tagged.xml"), File.ReadAllText(Path.Combine(this.DataPath, "Test.xml"))
-			.Replace("<preferences>", "<preferences><preference name=\"VERTICAL/SOLUTION\" value=\"SAMPLE\" /><preference name=\"VERTICAL/SCHEMAVERSION\" value=\"1.0\" />"));
-
 		[Fact]
 		public void LoadBrandsTheWindowWritesTheTraceLogAndRegistersTheNonDatabaseProviders()
 		{
@@ -71,7 +22,7 @@ namespace Tests
 			Assert.Equal(16, this.host.Icon.Width);
 			this.host.Text = "ACT! - Sales";
 			Assert.Equal("Sample Vertical - Sales", this.host.Text);
-			Assert.Equal(new[] { "Menus", "Dialogs" }, this.plugin.ProviderCache.Values.Cast<BaseProvider>().Select(p => p.Name));
+			Assert.Equal(new[] { "Menus", "Supplemental menus", "Dialogs" }, this.plugin.ProviderCache.Values.Cast<BaseProvider>().Select(p => p.Name));
 			this.host.Explorer.ResetBars();
 			CloseTraceLog();
 			Assert.Contains("Menu content entered", File.ReadAllText(TraceLog));
@@ -81,7 +32,7 @@ namespace Tests
 		public void LogonToAnUntaggedDatabaseCreatesTheContentUnderTheLockAndTagsIt()
 		{
 			this.host.LogOn("Chris Huffman", "secret", "Test");
-			Assert.Equal(new[] { "TBL_CONTACT", "CUST_Orders" }, this.host.ActFramework.Tables.GetTables(RecordType.Contact).Select(t => t.TableName));
+			Assert.Equal(new[] { "TBL_CONTACT", "Orders" }, this.host.ActFramework.Tables.GetTables(RecordType.Contact).Select(t => t.Name));
 			Assert.Equal("SAMPLE", this.Preference("VERTICAL/SOLUTION"));
 			Assert.Equal("1.1", this.Preference("VERTICAL/SCHEMAVERSION"));
 			Assert.Equal("EstablishConversionSettings: EstablishConversionSettings DB_NAME=Test (timeout 3600)", this.Db.Commands[0]);
@@ -90,7 +41,7 @@ namespace Tests
 			Assert.Equal(9, this.Db.Commands.Count);
 			Assert.Null(this.Db.LockedBy);
 			ProgressDialog progress = (ProgressDialog)this.plugin.UpdateManager.ProgressDialog;
-			Assert.Equal("Creating Tables...", progress.TaskText);
+			Assert.Equal("Creating Supplemental files...", progress.TaskText);
 			Assert.False(progress.Visible);
 			Assert.True(this.Menu(Orders).Enabled);
 			Assert.Empty(this.failures);
@@ -152,7 +103,7 @@ namespace Tests
 		{
 			this.host.LogOn("Betty Browse", "look", "Test");
 			CommandBarControl[] reports = this.Menu("act-ui://com.act/application/menu/reports").SubItems;
-			Assert.Equal(new[] { Orders, "act-ui://com.act/application/menu/reports/contactreport" }, reports.Select(c => c.Command));
+			Assert.Equal(new[] { Orders, "act-ui://com.act/application/menu/reports/contactreport", "act-ui://sample/reports/ordersfile" }, reports.Select(c => c.Command));
 			Assert.True(reports[0].HasSeparator);
 			Assert.NotNull(reports[0].Icon);
 			Assert.Equal("Orders Report", reports[0].Text);

@@ -29,8 +29,9 @@ namespace SampleVertical
 			Console.WriteLine("Logged on to " + database + ": window title \"" + host.Text + "\"");
 			Describe(host);
 
-			Console.WriteLine("Running the orders report menu command:");
+			Console.WriteLine("Running the orders report menu commands:");
 			host.RunCommand("act-ui://sample/reports/orders");
+			host.RunCommand("act-ui://sample/reports/ordersfile");
 
 			AboutDialog about = new AboutDialog();
 			host.ShowBrandableDialog(about);
@@ -64,6 +65,24 @@ namespace SampleVertical
 		{
 			CrmDatabase db = host.ActFramework.Db;
 			Console.WriteLine("  tables: " + string.Join(", ", db.Tables.Select(t => t.TableName + " (" + t.RecordType + ")").ToArray()));
+			Console.WriteLine("  sub-entities: " + string.Join(", ", db.SubEntities.Select(e => e.Name + " (" + e.DisplayName + ", " + e.Parent + ")").ToArray()));
+			foreach (Act.Framework.Database.FieldDescriptor field in db.Fields)
+				Console.WriteLine("  field: " + field.Name + " = " + field.TableName + "." + field.ColumnName + " " + field.FieldDataType
+					+ (field.IsPrimary ? " primary" : "") + (field.AllowEmpty ? "" : " required") + (field.IsTracked ? " tracked" : "")
+					+ string.Concat(field.Attributes.Keys.Select(k => " " + k).ToArray()));
+			Console.WriteLine("  templates: " + string.Join(", ", db.Templates.Select(t => t.Name + " (" + t.GetType().Name + ")").ToArray()));
+			foreach (Act.Framework.PickLists.PickList list in db.PickLists)
+				Console.WriteLine("  pick list: " + list.Name + ": " + string.Join(", ", list.Items.Select(i => i.Value).ToArray()));
+			foreach (Act.Framework.Activities.ActivityType type in db.ActivityTypes)
+				Console.WriteLine("  activity type: " + type.Name + " results: " + string.Join(", ", type.HistoryTypes.Select(h => h.Name).ToArray())
+					+ "; regarding: " + string.Join(", ", type.RegardingPickList.Items.Select(i => i.Value).ToArray()));
+			foreach (Act.Framework.ActivitySeries.ActivitySeries series in db.Series)
+				Console.WriteLine("  activity series: " + series.Name + ": " + string.Join(", ", series.Items.Select(i => i.Type.Name + " +" + i.AnchorOffset + "d").ToArray()));
+			foreach (Act.Framework.Opportunities.OpportunityProcess process in db.Processes)
+				Console.WriteLine("  opportunity process: " + process.Name + ": " + string.Join(", ", process.Stages.Select(st => st.Name + " " + st.Probability + "%").ToArray()));
+			string workgroup = host.ActFramework.SupplementalFileManager.Workgroup.Path;
+			if (Directory.Exists(workgroup))
+				Console.WriteLine("  supplemental files: " + string.Join(", ", Directory.GetFiles(workgroup, "*", SearchOption.AllDirectories).Select(f => f.Substring(workgroup.Length + 1)).ToArray()));
 			Console.WriteLine("  tag: " + Preference(host, "VERTICAL/SOLUTION") + ", schema version: " + Preference(host, "VERTICAL/SCHEMAVERSION"));
 			Console.WriteLine("  SQL commands issued:");
 			foreach (string command in db.Commands)
