@@ -251,7 +251,6 @@ namespace Act.Framework.SupplementalFiles
 	public class Attachment
 	{
 		public string FileName { get; internal set; }
-		public string DisplayName { get; internal set; }
 	}
 
 	public partial class SupplementalFileManager
@@ -267,7 +266,7 @@ namespace Act.Framework.SupplementalFiles
 			Directory.CreateDirectory(folder);
 			string target = Path.Combine(folder, name);
 			File.Copy(fullName, target, true);
-			return new Attachment { FileName = target, DisplayName = name };
+			return new Attachment { FileName = target };
 		}
 	}
 }

@@ -37,7 +37,7 @@ namespace Act.Framework
 			string path = System.IO.Path.GetFullPath(System.IO.Path.Combine(DataPath, name + ".xml"));
 			lock (open)
 			{
-				if (!open.TryGetValue(path, out CrmDatabase db) || !File.Exists(path))
+				if (!open.TryGetValue(path, out CrmDatabase db))
 				{
 					if (!File.Exists(path))
 						throw new FileNotFoundException("The database could not be found.", name);
