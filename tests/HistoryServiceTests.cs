@@ -98,5 +98,21 @@ namespace Tests
 			Assert.Equal("Act.Framework.PermissionDeniedException", this.Process(HistoryXml("", "wrong", Sarah), info: Info("Betty Browse", "look")));
 			Guid.Parse(this.Process(HistoryXml("", "wrong", Sarah), info: Info()));
 		}
+
+		[Fact]
+		public void DebugSettingAnswersWithTheExceptionsText()
+		{
+			HttpContext.Current = null;
+			System.Configuration.ConfigurationManager.AppSettings["Debug"] = "1";
+			try
+			{
+				Assert.StartsWith("Act.Framework.InvalidLogonException: The user name or password is not valid.",
+					new APFWHistoryService().ProcessOutlookHistory(HistoryXml("", "wrong", Sarah), null, Sent, "", "", null, null, null, null));
+			}
+			finally
+			{
+				System.Configuration.ConfigurationManager.AppSettings.Remove("Debug");
+			}
+		}
 	}
 }
