@@ -59,6 +59,14 @@ namespace Act.Framework.Contacts
 		public void SetValue(Contact contact, object value) => contact.Set(this.ColumnName, value);
 	}
 
+	/// <summary>A named record whose members are contacts: a company or a group.</summary>
+	public abstract class ContactSet : MutableEntity
+	{
+		internal ContactSet(ActFramework framework, XElement element) : base(framework, element) { }
+		public string Name => this.Get("NAME");
+		public ContactList GetContacts(SortCriteria[] sortCriteria) => SortCriteria.Sort(this.Framework.Contacts.All().Where(c => this.Members.Contains(c.ID)), sortCriteria);
+	}
+
 	public class ContactList : EntityList<Contact>
 	{
 		internal ContactList(IEnumerable<Contact> items) : base(items) { }
@@ -131,11 +139,9 @@ namespace Act.Framework.Contacts
 
 namespace Act.Framework.Companies
 {
-	public class Company : MutableEntity
+	public class Company : ContactSet
 	{
 		internal Company(ActFramework framework, XElement element) : base(framework, element) { }
-		public string Name => this.Get("NAME");
-		public ContactList GetContacts(SortCriteria[] sortCriteria) => SortCriteria.Sort(this.Framework.Contacts.All().Where(c => this.Members.Contains(c.ID)), sortCriteria);
 	}
 
 	public class CompanyList : EntityList<Company>
@@ -174,11 +180,9 @@ namespace Act.Framework.Companies
 
 namespace Act.Framework.Groups
 {
-	public class Group : MutableEntity
+	public class Group : ContactSet
 	{
 		internal Group(ActFramework framework, XElement element) : base(framework, element) { }
-		public string Name => this.Get("NAME");
-		public ContactList GetContacts(SortCriteria[] sortCriteria) => SortCriteria.Sort(this.Framework.Contacts.All().Where(c => this.Members.Contains(c.ID)), sortCriteria);
 	}
 
 	public class GroupList : EntityList<Group>

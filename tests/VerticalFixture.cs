@@ -8,8 +8,6 @@ using Act.UI;
 using Act.UI.Core;
 using SampleVertical;
 using Vertical.Framework;
-using Vertical.Framework.SchemaUpdate.UI;
-using Xunit;
 
 namespace Tests
 {

@@ -1,12 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using Act.Framework;
 using Act.UI;
 using Act.UI.Core;
-using SampleVertical;
 using Vertical.Framework;
 using Vertical.Framework.SchemaUpdate.UI;
 using Xunit;
