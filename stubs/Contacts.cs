@@ -117,11 +117,7 @@ namespace Act.Framework.Contacts
 		public ContactPermission ContactPermission => this.framework.CurrentUser.Role == this.framework.Roles.Role_Browse
 			? ContactPermission.View : ContactPermission.View | ContactPermission.Create | ContactPermission.Edit | ContactPermission.Delete | ContactPermission.CreateHistory;
 
-		internal IEnumerable<Contact> All()
-		{
-			this.framework.CheckLoggedOn();
-			return this.framework.Db.Items("contacts").Select(e => new Contact(this.framework, e));
-		}
+		internal IEnumerable<Contact> All() => this.framework.Records("contacts").Select(e => new Contact(this.framework, e));
 
 		public Contact CreateContact() => new Contact(this.framework, new XElement("contact", new XAttribute("ID", Guid.NewGuid())));
 		public ContactFieldDescriptor GetContactFieldDescriptor(string name, bool includeHidden) => new ContactFieldDescriptor(name);
@@ -154,11 +150,7 @@ namespace Act.Framework.Companies
 		readonly ActFramework framework;
 		internal CompanyManager(ActFramework framework) { this.framework = framework; }
 
-		IEnumerable<Company> All()
-		{
-			this.framework.CheckLoggedOn();
-			return this.framework.Db.Items("companies").Select(e => new Company(this.framework, e));
-		}
+		IEnumerable<Company> All() => this.framework.Records("companies").Select(e => new Company(this.framework, e));
 
 		/// <summary>Companies passing every filter; a filter reads "COLUMN IS NULL" or "COLUMN IS NOT NULL".</summary>
 		public CompanyList GetCompanies(SortCriteria[] sortCriteria, IFilterCriteria[] filters)
@@ -195,11 +187,7 @@ namespace Act.Framework.Groups
 		readonly ActFramework framework;
 		internal GroupManager(ActFramework framework) { this.framework = framework; }
 
-		IEnumerable<Group> All()
-		{
-			this.framework.CheckLoggedOn();
-			return this.framework.Db.Items("groups").Select(e => new Group(this.framework, e));
-		}
+		IEnumerable<Group> All() => this.framework.Records("groups").Select(e => new Group(this.framework, e));
 
 		public GroupList GetGroups(SortCriteria[] sortCriteria) => new GroupList(this.All());
 		public GroupList GetGroupsByID(SortCriteria[] sortCriteria, Guid[] ids) => new GroupList(this.All().Where(g => ids.Contains(g.ID)));

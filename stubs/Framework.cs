@@ -204,6 +204,13 @@ namespace Act.Framework
 			if (!this.IsLoggedOn)
 				throw new NotLoggedOnException();
 		}
+
+		/// <summary>The records of a section of the open database, such as "contacts".</summary>
+		internal IEnumerable<XElement> Records(string section)
+		{
+			this.CheckLoggedOn();
+			return this.Db.Items(section);
+		}
 	}
 }
 
