@@ -14,7 +14,7 @@ using Act.Shared.Collections;
 namespace Act.Framework.Contacts
 {
 	[Flags]
-	public enum ContactPermission { None = 0, View = 1, Create = 2, Edit = 4, Delete = 8, CreateHistory = 16 }
+	public enum ContactPermission { View = 1, Create = 2, Edit = 4, Delete = 8, CreateHistory = 16 }
 
 	public class Contact : MutableEntity
 	{

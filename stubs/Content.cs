@@ -1,13 +1,16 @@
 // Stand-in for the CRM's SDK (Act.Framework) and data layer (Act.Data): the database content a plug-in
 // defines (tables, fields, templates, sub-entities, pick lists, activity types and series, opportunity
-// processes, supplemental files, sync log), locks, sessions and SQL commands, kept in memory with the open
-// database of the in-memory CRM (see Framework.cs). It is not the CRM; it only lets the project run.
+// processes, supplemental files, sync log), kept with the open database of the in-memory CRM (see Framework.cs)
+// and in sections of its file; locks, sessions and SQL commands, kept in memory. It is not the CRM; it only
+// lets the project run.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Act.Data;
 using Act.Framework.Activities;
 using Act.Framework.CustomEntities;
@@ -39,7 +42,6 @@ namespace Act.Framework
 		public readonly List<OpportunityProcess> Processes = new List<OpportunityProcess>();
 		public readonly List<string> SyncLog = new List<string>();
 		public readonly List<string> Commands = new List<string>();
-		public int SchemaRefreshes;
 
 		public static CrmDatabase ByPath(string path)
 		{
@@ -56,6 +58,152 @@ namespace Act.Framework
 			};
 			this.ActivityTypes.Add(type);
 			return type;
+		}
+
+		static XAttribute Attr(string name, object value) => value == null ? null : new XAttribute(name, value);
+		static T Parse<T>(XElement element, string name) => (T)Enum.Parse(typeof(T), (string)element.Attribute(name));
+
+		/// <summary>Replaces a section of the file with the items; an empty section is left out.</summary>
+		void Write(string section, IEnumerable<XElement> items)
+		{
+			this.Root.Element(section)?.Remove();
+			List<XElement> list = items.ToList();
+			if (list.Count > 0)
+				this.Root.Add(new XElement(section, list));
+		}
+
+		static IEnumerable<XElement> WriteItems(PickList list) => list.Items.Select(i => new XElement("item", Attr("value", i.Value), Attr("type", i.Type)));
+
+		static void ReadItems(XElement element, PickList list) =>
+			list.Items.AddRange(element.Elements("item").Select(i => new PickListItem((string)i.Attribute("value"), Parse<PickListType>(i, "type"))));
+
+		static XElement WriteAttribute(FieldProperty property, object value)
+		{
+			XElement element = new XElement("attribute", Attr("property", property));
+			if (value is DecimalPrecisionAttribute precision)
+				element.Add(Attr("left", precision.Left), Attr("right", precision.Right));
+			else if (value is DefaultValueAttribute defaultValue)
+				element.Add(Attr("type", defaultValue.Value?.GetType().FullName), Attr("value", Convert.ToString(defaultValue.Value, CultureInfo.InvariantCulture)));
+			else if (value is LengthAttribute length)
+				element.Add(Attr("length", length.Length));
+			else if (value is MaskAttribute mask)
+				element.Add(Attr("mask", mask.Mask));
+			else if (value is PickListAttribute bound)
+				element.Add(Attr("picklist", bound.PickList.Name), Attr("limittolist", bound.LimitToList), Attr("multiselect", bound.MultiSelect),
+					Attr("typeahead", bound.TypeAhead), Attr("showdescription", bound.ShowDescription));
+			return element;
+		}
+
+		object ReadAttribute(XElement element)
+		{
+			switch (Parse<FieldProperty>(element, "property"))
+			{
+				case FieldProperty.Precision:
+					return new DecimalPrecisionAttribute((int)element.Attribute("left"), (int)element.Attribute("right"));
+				case FieldProperty.DefaultValue:
+					string type = (string)element.Attribute("type");
+					return new DefaultValueAttribute(type == null ? null : Convert.ChangeType((string)element.Attribute("value"), Type.GetType(type), CultureInfo.InvariantCulture));
+				case FieldProperty.Length:
+					return new LengthAttribute((int)element.Attribute("length"));
+				case FieldProperty.Mask:
+					return new MaskAttribute((string)element.Attribute("mask"));
+				default:
+					return new PickListAttribute(this.PickLists.First(p => p.Name == (string)element.Attribute("picklist")), (bool)element.Attribute("limittolist"),
+						(bool)element.Attribute("multiselect"), (bool)element.Attribute("typeahead"), (bool)element.Attribute("showdescription"));
+			}
+		}
+
+		static string IconText(Icon icon)
+		{
+			if (icon == null)
+				return null;
+			using (MemoryStream stream = new MemoryStream())
+			{
+				icon.Save(stream);
+				return Convert.ToBase64String(stream.ToArray());
+			}
+		}
+
+		/// <summary>Writes the content plug-ins defined, custom tables (CUST_) among it, into sections of the file, each replacing what it had.</summary>
+		void WriteContent()
+		{
+			this.Write("tables", this.Tables.Where(t => t.TableName.StartsWith("CUST_")).Select(t => new XElement("table", Attr("name", t.Name), Attr("recordtype", t.RecordType), Attr("tablename", t.TableName))));
+			this.Write("picklists", this.PickLists.Select(p => new XElement("picklist", Attr("name", p.Name), Attr("type", p.Type), Attr("description", p.Description),
+				Attr("autoinsert", p.IsAutoInsert), Attr("editable", p.IsEditable), WriteItems(p))));
+			this.Write("fields", this.Fields.Select(f => new XElement("field", Attr("name", f.Name), Attr("recordtype", f.RecordType), Attr("type", f.FieldDataType),
+				Attr("column", f.ColumnName), Attr("table", f.TableName), Attr("primary", f.IsPrimary), Attr("readonly", f.IsReadOnly), Attr("allowempty", f.AllowEmpty),
+				Attr("tracked", f.IsTracked), Attr("resize", f.NeedsResize), f.Attributes.Select(a => WriteAttribute(a.Key, a.Value)))));
+			this.Write("templates", this.Templates.Select(t => new XElement(t is AddressTemplate ? "address" : "phone", Attr("name", t.Name), Attr("recordtype", t.RecordType))));
+			this.Write("subentities", this.SubEntities.Select(e => new XElement("subentity", Attr("name", e.Name), Attr("displayname", e.DisplayName),
+				Attr("parent", e.Parent), Attr("definefields", e.IsDefineFields), Attr("description", e.Description))));
+			this.Write("activitytypes", this.ActivityTypes.Select(t => new XElement("activitytype", Attr("name", t.Name), Attr("description", t.Description),
+				Attr("active", t.IsActive), Attr("icon", IconText(t.Icon)), new XElement("regarding", WriteItems(t.RegardingPickList)),
+				t.HistoryTypes.Select(h => new XElement("result", Attr("name", h.Name), Attr("description", h.Description), Attr("cleartype", h.ClearType), Attr("default", h.IsDefault))))));
+			this.Write("activityseries", this.Series.Select(s => new XElement("series", Attr("name", s.Name), Attr("description", s.Description),
+				s.Items.Select(i => new XElement("item", Attr("id", i.ID), Attr("type", i.Type?.Name), Attr("regarding", i.Regarding), Attr("priority", i.Priority?.Name),
+					Attr("duration", i.Duration), Attr("color", ColorTranslator.ToHtml(i.BannerColor)), Attr("alarmed", i.IsAlarmed), Attr("leadminutes", i.LeadMinutes),
+					Attr("noweekends", i.IsNoWeekends), Attr("offset", i.AnchorOffset), Attr("period", i.AnchorOffsetPeriod))))));
+			this.Write("processes", this.Processes.Select(p => new XElement("process", Attr("name", p.Name), Attr("description", p.Description), Attr("status", p.Status),
+				p.Stages.Select(s => new XElement("stage", Attr("name", s.Name), Attr("description", s.Description), Attr("probability", s.Probability), Attr("ordinal", s.Ordinal))))));
+			this.Write("synclog", this.SyncLog.Select(l => new XElement("entry", l)));
+		}
+
+		/// <summary>Reads the content the file's sections hold, as the last save wrote it.</summary>
+		void ReadContent()
+		{
+			foreach (XElement t in this.Items("tables"))
+				this.Tables.Add(new TableDescriptor((string)t.Attribute("name"), Parse<RecordType>(t, "recordtype")) { TableName = (string)t.Attribute("tablename") });
+			foreach (XElement p in this.Items("picklists"))
+			{
+				PickList list = new PickList(Parse<PickListType>(p, "type"), (string)p.Attribute("name"), (string)p.Attribute("description"))
+					{ IsAutoInsert = (bool)p.Attribute("autoinsert"), IsEditable = (bool)p.Attribute("editable") };
+				ReadItems(p, list);
+				this.PickLists.Add(list);
+			}
+			foreach (XElement f in this.Items("fields"))
+			{
+				Database.FieldDescriptor field = new Database.FieldDescriptor((string)f.Attribute("name"), Parse<RecordType>(f, "recordtype"), Parse<FieldDataType>(f, "type"))
+				{
+					IsPrimary = (bool)f.Attribute("primary"), IsReadOnly = (bool)f.Attribute("readonly"), AllowEmpty = (bool)f.Attribute("allowempty"),
+					IsTracked = (bool)f.Attribute("tracked"), NeedsResize = (bool)f.Attribute("resize"),
+				};
+				field.SetColumnName((string)f.Attribute("column"));
+				field.SetTableName((string)f.Attribute("table"));
+				foreach (XElement a in f.Elements("attribute"))
+					field.Attributes[Parse<FieldProperty>(a, "property")] = this.ReadAttribute(a);
+				this.Fields.Add(field);
+			}
+			foreach (XElement t in this.Items("templates"))
+				this.Templates.Add(t.Name == "address" ? (TemplateBase)new AddressTemplate((string)t.Attribute("name"), Parse<RecordType>(t, "recordtype"))
+					: new PhoneTemplate((string)t.Attribute("name"), Parse<RecordType>(t, "recordtype")));
+			foreach (XElement e in this.Items("subentities"))
+				this.SubEntities.Add(new CustomEntityDescriptor { Name = (string)e.Attribute("name"), DisplayName = (string)e.Attribute("displayname"),
+					Parent = Parse<ParentEntity>(e, "parent"), IsDefineFields = (bool)e.Attribute("definefields"), Description = (string)e.Attribute("description") });
+			foreach (XElement t in this.Items("activitytypes"))
+			{
+				string icon = (string)t.Attribute("icon");
+				ActivityType type = this.AddActivityType((string)t.Attribute("name"), (string)t.Attribute("description"), icon == null ? null : new Icon(new MemoryStream(Convert.FromBase64String(icon))),
+					(bool)t.Attribute("active"), t.Elements("result").Select(h => new BareCustomHistoryType((string)h.Attribute("name"), (string)h.Attribute("description"),
+						Parse<HistoryClearType>(h, "cleartype"), (bool)h.Attribute("default"))).ToArray());
+				ReadItems(t.Element("regarding"), type.RegardingPickList);
+			}
+			foreach (XElement s in this.Items("activityseries"))
+			{
+				Series.ActivitySeries series = new Series.ActivitySeries { Name = (string)s.Attribute("name"), Description = (string)s.Attribute("description") };
+				series.Items.AddRange(s.Elements("item").Select(i => new Series.ActivitySeriesItem((Guid)i.Attribute("id"))
+				{
+					Type = this.ActivityTypes.FirstOrDefault(t => t.Name == (string)i.Attribute("type")), Regarding = (string)i.Attribute("regarding"),
+					Priority = i.Attribute("priority") == null ? null : new ActivityPriority { Name = (string)i.Attribute("priority") }, Duration = (int)i.Attribute("duration"),
+					BannerColor = ColorTranslator.FromHtml((string)i.Attribute("color")), IsAlarmed = (bool)i.Attribute("alarmed"), LeadMinutes = (int)i.Attribute("leadminutes"),
+					IsNoWeekends = (bool)i.Attribute("noweekends"), AnchorOffset = (int)i.Attribute("offset"), AnchorOffsetPeriod = Parse<Series.AnchorOffsetPeriod>(i, "period"),
+				}));
+				this.Series.Add(series);
+			}
+			foreach (XElement p in this.Items("processes"))
+				this.Processes.Add(new OpportunityProcess { Name = (string)p.Attribute("name"), Description = (string)p.Attribute("description"), Status = Parse<ProcessStatus>(p, "status"),
+					Stages = p.Elements("stage").Select(s => new StageInfo { Name = (string)s.Attribute("name"), Description = (string)s.Attribute("description"),
+						Probability = (int)s.Attribute("probability"), Ordinal = (int)s.Attribute("ordinal") }).ToArray() });
+			this.SyncLog.AddRange(this.Items("synclog").Select(e => e.Value));
 		}
 	}
 
@@ -118,14 +266,15 @@ namespace Act.Framework
 
 		/// <summary>The tables by their names in the database.</summary>
 		public IDictionary TableByName => this.framework.Db.Tables.ToDictionary(t => t.TableName, t => (object)t);
-		public void Reload(bool notify) => this.framework.Db.SchemaRefreshes++;
+		/// <summary>The stand-in's content is always current: there is nothing to reload.</summary>
+		public void Reload(bool notify) { }
 	}
 
 	public class DefineFieldsMetaData
 	{
-		readonly ActFramework framework;
-		internal DefineFieldsMetaData(ActFramework framework) { this.framework = framework; }
-		public void Reload(bool notify) => this.framework.Db.SchemaRefreshes++;
+		internal DefineFieldsMetaData() { }
+		/// <summary>The stand-in's content is always current: there is nothing to reload.</summary>
+		public void Reload(bool notify) { }
 	}
 
 	public partial class ActFramework
@@ -134,7 +283,7 @@ namespace Act.Framework
 		public SessionManager SessionManager => new SessionManager(this);
 		public DatabaseManager Database => new DatabaseManager(this);
 		public SchemaMetaData SchemaMetaData => new SchemaMetaData(this);
-		public DefineFieldsMetaData DefineFieldsMetaData => new DefineFieldsMetaData(this);
+		public DefineFieldsMetaData DefineFieldsMetaData => new DefineFieldsMetaData();
 		public FieldManager Fields => new FieldManager(this);
 		public TableManager Tables => new TableManager(this);
 		public TemplateManager Templates => new TemplateManager(this);
@@ -150,7 +299,6 @@ namespace Act.Framework
 		{
 			if (!string.Equals(database, this.CurrentDatabase, StringComparison.OrdinalIgnoreCase))
 				throw new ArgumentException("Not the open database: " + database);
-			this.Db.SchemaRefreshes++;
 		}
 	}
 }
@@ -185,7 +333,7 @@ namespace Act.Framework.Database
 	public enum FieldDataType { Boolean, Character, Currency, DateTime, Decimal, Integer, LongString, MemoCharacter, Note, Relationship, TinyInteger, URI }
 	public enum FieldDescriptorAccess { None }
 	public enum FieldProperty { BoundPickList, DefaultValue, Length, Mask, Precision }
-	public enum EntityState { Unchanged, Modified }
+	public enum EntityState { Modified }
 
 	public class DecimalPrecisionAttribute
 	{
@@ -232,12 +380,11 @@ namespace Act.Framework.Database
 
 	public class FieldAttributeCollection : Dictionary<FieldProperty, object> { }
 
-	/// <summary>Notifications of schema changes, suspended while content is created.</summary>
+	/// <summary>Notifications of schema changes, suspended while content is created; the stand-in sends none.</summary>
 	public static class DescriptorBaseManager
 	{
-		public static int Suspended { get; private set; }
-		public static void SuspendNotification() => Suspended++;
-		public static void ResumeNotification() => Suspended = Math.Max(0, Suspended - 1);
+		public static void SuspendNotification() { }
+		public static void ResumeNotification() { }
 	}
 
 	public class TableDescriptor
@@ -294,13 +441,13 @@ namespace Act.Framework.Database
 		public bool AllowEmpty { get; set; } = true;
 		public bool IsTracked { get; set; }
 		public bool NeedsResize { get; set; }
-		public EntityState EntityState { get; private set; }
 		public FieldAttributeCollection Attributes { get; } = new FieldAttributeCollection();
 
 		public void SetColumnName(string name) => this.ColumnName = name;
 		public void SetTableName(string name) => this.TableName = name;
 		public void SetFieldType(FieldDataType type) => this.FieldDataType = type;
-		public void SetEntityState(EntityState state) => this.EntityState = state;
+		/// <summary>Every field is saved as it is, so its state is not kept.</summary>
+		public void SetEntityState(EntityState state) { }
 
 		/// <summary>Text fields bind to character pick lists, number fields to number ones, dates to date ones.</summary>
 		public bool CanBindTo(PickListType type)
@@ -331,8 +478,9 @@ namespace Act.Framework.Database
 		public FieldDescriptor GetField(RecordType recordType, FieldDescriptorAccess access, string name) =>
 			this.framework.Db.Fields.FirstOrDefault(f => f.RecordType == recordType && (string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase) || string.Equals(f.ColumnName, name, StringComparison.OrdinalIgnoreCase)));
 
-		public void RefreshSchema() => this.framework.Db.SchemaRefreshes++;
-		public void RefreshSchema(bool notify) => this.RefreshSchema();
+		/// <summary>The stand-in's schema is always current: there is nothing to refresh.</summary>
+		public void RefreshSchema() { }
+		public void RefreshSchema(bool notify) { }
 
 		public void Save(FieldDescriptor field)
 		{
@@ -374,7 +522,8 @@ namespace Act.Framework.Database
 		readonly ActFramework framework;
 		internal TemplateManager(ActFramework framework) { this.framework = framework; }
 
-		public void RefreshSchema() => this.framework.Db.SchemaRefreshes++;
+		/// <summary>The stand-in's templates are always current: there is nothing to refresh.</summary>
+		public void RefreshSchema() { }
 
 		public void Save(TemplateBase template)
 		{
@@ -551,7 +700,7 @@ namespace Act.Framework.ActivitySeries
 {
 	using Act.Framework.Activities;
 
-	public enum AnchorOffsetPeriod { Days, Weeks, Months }
+	public enum AnchorOffsetPeriod { Days }
 
 	public class ActivitySeriesItem
 	{
@@ -706,15 +855,11 @@ namespace Act.Data
 		{
 			this.Name = name;
 			this.Text = text;
-			this.Description = description;
 			this.Parameters = parameters;
-			this.CommandType = commandType;
 		}
 
 		public string Name { get; }
 		public string Text { get; set; }
-		public string Description { get; }
-		public CommandType CommandType { get; }
 		public ParameterCollection Parameters { get; }
 		public int CommandTimeout { get; set; } = 30;
 		public ActDb.ConnectionString ConnectionString { get; set; }

@@ -22,8 +22,8 @@ namespace Act.UI
 
 	public class UIContactManager
 	{
-		public int LayoutRefreshes { get; private set; }
-		public void RefreshLayout() => this.LayoutRefreshes++;
+		/// <summary>The stand-in window draws no contact layout: there is nothing to refresh.</summary>
+		public void RefreshLayout() { }
 	}
 
 	public class UIDatabaseManager
@@ -40,9 +40,9 @@ namespace Act.UI
 		LayoutFileInfo[] layouts = new LayoutFileInfo[0];
 		internal UILayoutDesignerManager(ActApplication application) { this.application = application; }
 
-		public LayoutFileInfo CurrentLayout { get; private set; }
 		public LayoutFileInfo[] GetAvailableLayouts(LayoutType type) => this.layouts.Where(l => l.layoutType == type).ToArray();
-		public void SetCurrentLayout(LayoutFileInfo layout) => this.CurrentLayout = layout;
+		/// <summary>The stand-in window shows no layout, so it keeps none.</summary>
+		public void SetCurrentLayout(LayoutFileInfo layout) { }
 
 		public void RefreshAvailableLayouts()
 		{
@@ -66,9 +66,8 @@ namespace Act.UI
 		void CreateBars()
 		{
 			CommandBar menuBar = new CommandBar();
-			foreach (string menu in new[] { "file", "edit", "view", "lookup", "schedule", "write", "reports", "tools", "help" })
+			foreach (string menu in new[] { "schedule", "reports", "help" })
 				menuBar.ControlCollection.Add(new CommandBarButton(menu, menu, null, Menu + menu, string.Empty));
-			menuBar.ControlCollection[Menu + "reports"].AddSubItem(new CommandBarButton("Contact Report...", "Print a contact report", null, Menu + "reports/contactreport", string.Empty));
 			menuBar.ControlCollection[Menu + "schedule"].AddSubItem(new CommandBarButton("Activity Series...", "Schedule an activity series", null, Menu + "schedule/scheduleactivityseries", string.Empty));
 			this.bars[this.CONNECTED_MENUBAR] = menuBar;
 		}
@@ -107,7 +106,7 @@ namespace Act.UI
 		public ActApplication()
 		{
 			Instance = this;
-			this.Text = "ACT!";
+			this.Text = "CRM";
 			this.UILayoutDesignerManager = new UILayoutDesignerManager(this);
 		}
 
@@ -141,7 +140,7 @@ namespace Act.UI
 		public void LogOn(string userName, string password, string database)
 		{
 			this.ActFramework.LogOn(userName, password, "SQL", Environment.MachineName, database);
-			this.Text = "ACT! - " + database;
+			this.Text = "CRM - " + database;
 			this.AfterLogon?.Invoke(this, EventArgs.Empty);
 			this.ShowView();
 		}
@@ -161,7 +160,7 @@ namespace Act.UI
 				new XElement("users", new XElement("user", new XAttribute("name", userName), new XAttribute("password", password), new XAttribute("role", "Administrator"), new XAttribute("contact", me))),
 				new XElement("contacts", new XElement("contact", new XAttribute("ID", me), new XAttribute("FULLNAME", userName)))).Save(Path.Combine(CrmDatabase.DataPath, database + ".xml"));
 			this.ActFramework.LogOn(userName, password, "SQL", Environment.MachineName, database);
-			this.Text = "ACT! - " + database;
+			this.Text = "CRM - " + database;
 			this.UIDatabaseManager.RaiseAfterDatabaseCreation(this);
 			this.AfterLogon?.Invoke(this, EventArgs.Empty);
 			this.ShowView();
@@ -200,12 +199,12 @@ namespace Act.UI
 	/// <summary>The program's Help About dialog; it shows the product information of its branding.</summary>
 	public class AboutDialog : Form, IBrandableDialog
 	{
-		readonly Label info = new Label { Dock = DockStyle.Fill, Text = "ACT!" };
+		readonly Label info = new Label { Dock = DockStyle.Fill, Text = "CRM" };
 		ICustomTypeDescriptor branding;
 
 		public AboutDialog()
 		{
-			this.Text = "About ACT!";
+			this.Text = "About CRM";
 			this.ClientSize = new Size(400, 120);
 			this.Controls.Add(this.info);
 		}
@@ -246,7 +245,6 @@ namespace Act.UI.Core
 		readonly List<CommandBarControl> subItems = new List<CommandBarControl>();
 
 		public string Text { get; set; }
-		public string ToolTip { get; set; }
 		public string Command { get; set; }
 		public bool HasSeparator { get; set; }
 		public Icon Icon { get; set; }
@@ -265,7 +263,6 @@ namespace Act.UI.Core
 		public CommandBarButton(string text, string tooltip, Image image, string command, string shortcut)
 		{
 			this.Text = text;
-			this.ToolTip = tooltip;
 			this.Command = command;
 		}
 	}
@@ -294,17 +291,9 @@ namespace Act.UI.LayoutDesigner
 		public string layoutName;
 		public LayoutType layoutType;
 
-		/// <summary>The layout's name is its file name; its type comes from the extension (.cly, .coy, .gly).</summary>
-		public static LayoutFileInfo CreateLayoutFileInfo(string fileName)
-		{
-			string extension = Path.GetExtension(fileName).ToLowerInvariant();
-			return new LayoutFileInfo
-			{
-				fileName = fileName,
-				layoutName = Path.GetFileNameWithoutExtension(fileName),
-				layoutType = extension == ".coy" ? LayoutType.CompanyView : extension == ".gly" ? LayoutType.GroupView : LayoutType.ContactView,
-			};
-		}
+		/// <summary>The layout's name is its file name; the stand-in's layouts are contact layouts (.cly).</summary>
+		public static LayoutFileInfo CreateLayoutFileInfo(string fileName) =>
+			new LayoutFileInfo { fileName = fileName, layoutName = Path.GetFileNameWithoutExtension(fileName), layoutType = LayoutType.ContactView };
 	}
 }
 

@@ -28,6 +28,7 @@ namespace Act.Framework
 			this.FilePath = path;
 			this.Name = name;
 			this.Root = XDocument.Load(path).Root;
+			this.ReadContent();
 		}
 
 		public static string DataPath => Environment.GetEnvironmentVariable("ACT_DATA_PATH") ?? ".";
@@ -61,7 +62,10 @@ namespace Act.Framework
 		public void Save()
 		{
 			lock (this)
+			{
+				this.WriteContent();
 				this.Root.Document.Save(this.FilePath);
+			}
 		}
 	}
 
@@ -239,13 +243,8 @@ namespace Act.Framework.MutableEntities
 	/// <summary>A field of a record, named "TABLE.COLUMN".</summary>
 	public class MutableEntityFieldDescriptor
 	{
-		internal MutableEntityFieldDescriptor(string name)
-		{
-			this.Name = name;
-			this.ColumnName = name.Substring(name.IndexOf('.') + 1).ToUpperInvariant();
-		}
+		internal MutableEntityFieldDescriptor(string name) { this.ColumnName = name.Substring(name.IndexOf('.') + 1).ToUpperInvariant(); }
 
-		public string Name { get; }
 		public string ColumnName { get; }
 		public object GetValue(MutableEntity entity) => entity.Get(this.ColumnName);
 	}

@@ -10,7 +10,7 @@ using Act.Framework.MutableEntities;
 
 namespace Act.Framework.MetaData
 {
-	public enum DomainEnum { String, Number, Date, Boolean }
+	public enum DomainEnum { String }
 
 	public class DataType
 	{

@@ -42,15 +42,15 @@ namespace Act.Outlook.Service
 		public NoContactsFoundException(string message) : base(message) { }
 	}
 
+	/// <summary>Caught by the service; the stand-in library throws none.</summary>
 	public class HistoryException : Exception
 	{
-		public HistoryException(string errorType) : base(errorType) { this.ErrorType = errorType; }
 		public string ErrorType { get; }
 	}
 
+	/// <summary>Caught by the service; the stand-in library throws none.</summary>
 	public class AddressBookEntryNotFoundException : Exception
 	{
-		public AddressBookEntryNotFoundException(IDatabaseInfo addressBook) { this.AdrressBook = addressBook; }
 		public IDatabaseInfo AdrressBook { get; }
 	}
 }
@@ -290,7 +290,6 @@ namespace Act.Outlook.Service.Web
 			{ "System.IO.FileNotFoundException", "The file {0} could not be found." },
 			{ "Act.Framework.PermissionDeniedException", "You do not have permission to do this." },
 			{ "Act.Framework.NotLoggedOnException", "You are not logged on to the database." },
-			{ "Act.Outlook.Service.AddressBookEntryNotFoundException", "No address book entry for {2} on {1} at {0}." },
 		};
 
 		public string GetMessage(string key) => key != null && messages.TryGetValue(key, out string message) ? message : string.Empty;

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using System.Web;
 using Microsoft.Web.Services2.Dime;
 
@@ -28,13 +27,8 @@ namespace Microsoft.Web.Services2.Dime
 {
 	public class DimeAttachment
 	{
-		public DimeAttachment(string type, byte[] data)
-		{
-			this.Type = type;
-			this.Stream = new MemoryStream(data, false);
-		}
+		public DimeAttachment(byte[] data) { this.Stream = new MemoryStream(data, false); }
 
-		public string Type { get; }
 		public int ChunkSize => 4096;
 		public Stream Stream { get; }
 	}
@@ -64,12 +58,11 @@ namespace Microsoft.Web.Services2.Dime
 
 		public void Dispose() { }
 
-		/// <summary>Reads the DIME records of a stream: each record's type and data, chunks joined.</summary>
-		public static List<KeyValuePair<string, byte[]>> ReadRecords(Stream input)
+		/// <summary>Reads the DIME records of a stream: each record's data, chunks joined.</summary>
+		public static List<byte[]> ReadRecords(Stream input)
 		{
-			List<KeyValuePair<string, byte[]>> records = new List<KeyValuePair<string, byte[]>>();
+			List<byte[]> records = new List<byte[]>();
 			MemoryStream chunks = null;
-			string chunkType = null;
 			byte[] header = new byte[12];
 			while (ReadFully(input, header, 12))
 			{
@@ -80,17 +73,13 @@ namespace Microsoft.Web.Services2.Dime
 				int dataLength = header[8] << 24 | header[9] << 16 | header[10] << 8 | header[11];
 				Field(input, optionsLength);
 				Field(input, idLength);
-				string type = Encoding.ASCII.GetString(Field(input, typeLength));
+				Field(input, typeLength);
 				byte[] data = Field(input, dataLength);
-				if (chunks == null)
-				{
-					chunks = new MemoryStream();
-					chunkType = type;
-				}
+				chunks = chunks ?? new MemoryStream();
 				chunks.Write(data, 0, data.Length);
 				if (!chunked)
 				{
-					records.Add(new KeyValuePair<string, byte[]>(chunkType, chunks.ToArray()));
+					records.Add(chunks.ToArray());
 					chunks = null;
 				}
 				if ((header[0] & 0x02) != 0)
@@ -134,12 +123,12 @@ namespace Microsoft.Web.Services2.Dime
 		{
 			if (this.envelope == null)
 			{
-				List<KeyValuePair<string, byte[]>> records = DimeModule.ReadRecords(this.original);
+				List<byte[]> records = DimeModule.ReadRecords(this.original);
 				SoapContext soap = new SoapContext();
 				for (int i = 1; i < records.Count; i++)
-					soap.Attachments.Add(new DimeAttachment(records[i].Key, records[i].Value));
+					soap.Attachments.Add(new DimeAttachment(records[i]));
 				this.context.Items[RequestSoapContext.Key] = soap;
-				this.envelope = new MemoryStream(records.Count > 0 ? records[0].Value : new byte[0]);
+				this.envelope = new MemoryStream(records.Count > 0 ? records[0] : new byte[0]);
 			}
 			return this.envelope.Read(buffer, offset, count);
 		}

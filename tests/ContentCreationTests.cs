@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using System.Xml.Linq;
 using Act.Framework.Activities;
 using Act.Framework.ActivitySeries;
 using Act.Framework.Database;
@@ -16,7 +17,7 @@ namespace Tests
 	/// <summary>What the sample vertical creates on its first logon to the test database.</summary>
 	public class ContentCreationTests : VerticalFixture
 	{
-		void LogOn(string database = "Test") => this.host.LogOn("Chris Huffman", "secret", database);
+		void LogOn(string database = "Test") => this.host.LogOn("Casey Hart", "secret", database);
 
 		/// <summary>Runs a provider of the sample again over other content, as a schema update does.</summary>
 		void Run(Vertical.Framework.BaseProvider provider) => this.plugin.ProcessProvider(provider, null);
@@ -128,10 +129,27 @@ namespace Tests
 			Assert.True(File.Exists(Path.Combine(workgroup, "Dashboards", "Sales.dsh")));
 			Assert.Equal(new[] { "FileSystemTemplate Letter.adt", "ReportTemplate Orders.rep", "UILayout Orders.cly", "PortalLayout Sales.dsh" },
 				this.Db.SyncLog.Select(l => l.Split(' ')[1] + " " + Path.GetFileName(l)));
-			Assert.Equal(Path.Combine(workgroup, "Layouts", "Orders.cly"), this.host.UILayoutDesignerManager.CurrentLayout.fileName);
 			Assert.Equal("Orders", this.Preference("VIEWS/CONTACT/DEFAULTLAYOUT"));
 			Assert.Single(this.host.UILayoutDesignerManager.GetAvailableLayouts(Act.UI.LayoutDesigner.LayoutType.ContactView));
-			Assert.Equal(1, this.host.UIContactManager.LayoutRefreshes);
+		}
+
+		[Fact]
+		public void ContentIsKeptInTheDatabaseFileAndReadWhenItOpens()
+		{
+			this.LogOn();
+			string first = Path.Combine(this.DataPath, "Test.xml"), second = Path.Combine(this.DataPath, "Reopened.xml");
+			File.Copy(first, second);
+			this.host.LogOff();
+			this.LogOn("Reopened");
+			Assert.Same(this.Db.PickLists.Single(), ((PickListAttribute)this.Field("Vehicle Make").Attributes[FieldProperty.BoundPickList]).PickList);
+			Assert.Equal(1000, ((DefaultValueAttribute)this.Field("Order No.").Attributes[FieldProperty.DefaultValue]).Value);
+			Assert.Equal(new Size(16, 16), this.Db.ActivityTypes[3].Icon.Size);
+			Assert.Same(this.Db.ActivityTypes[3], this.Db.Series.Single().Items[1].Type);
+
+			this.host.ActFramework.Preferences.UserPreferences.WritePreferences();
+			XElement before = XDocument.Load(first).Root, after = XDocument.Load(second).Root;
+			foreach (string section in new[] { "tables", "picklists", "fields", "templates", "subentities", "activitytypes", "activityseries", "processes" })
+				Assert.Equal(before.Element(section).ToString(), after.Element(section).ToString());
 		}
 
 		[Fact]

@@ -60,21 +60,21 @@ namespace Tests
 		{
 			string error = null;
 			OutlookContact[] contacts = this.Service().GetAddressBookContacts(ref error, Info());
-			Assert.Equal(new[] { "Sarah Whiting", "Melissa Pearce", "Allison Mikola", "Chris Huffman" }, Names(contacts));
-			Assert.Equal("sarah@circle.example", contacts[0].EmailAddress);
+			Assert.Equal(new[] { "Sofia Wren", "Mira Pike", "Ada Moreno", "Casey Hart" }, Names(contacts));
+			Assert.Equal("sofia@lantern.example", contacts[0].EmailAddress);
 		}
 
 		[Fact]
 		public void GetContactsSearchesSortsAndPages()
 		{
-			ContactsRequest request = Request("circle", ColumnLookupSortType.Company, ColumnLookupSortType.Company, ListSortDirection.Descending, 2, 1);
+			ContactsRequest request = Request("lantern", ColumnLookupSortType.Company, ColumnLookupSortType.Company, ListSortDirection.Descending, 2, 1);
 			Assert.Null(this.Service().GetContacts(ref request, Info()));
 			Assert.Equal(3, request.TotalContacts);
-			Assert.Equal(new[] { "Allison Mikola" }, Names(request.Contacts));
+			Assert.Equal(new[] { "Ada Moreno" }, Names(request.Contacts));
 
 			request = Request("o", sort: ColumnLookupSortType.Contact, order: ListSortDirection.Ascending);
 			this.Service().GetContacts(ref request, Info());
-			Assert.Equal(new[] { "Betty Browse", "Allison Mikola", "Jonathan Sommer" }, Names(request.Contacts));
+			Assert.Equal(new[] { "Betty Browse", "Ada Moreno", "Jonas Stroud" }, Names(request.Contacts));
 			Assert.Equal(3, request.BatchSize);
 		}
 
@@ -82,9 +82,9 @@ namespace Tests
 		public void GetContactsPutsSelectedContactsFirst()
 		{
 			ContactsRequest request = Request("|*ALL*|");
-			request.Contacts = new[] { new OutlookContact { Name = "Pearce, Melissa", EmailAddress = "nobody@x.example" }, new OutlookContact { Name = "Someone", EmailAddress = "sarah@circle.example" } };
+			request.Contacts = new[] { new OutlookContact { Name = "Pike, Mira", EmailAddress = "nobody@x.example" }, new OutlookContact { Name = "Someone", EmailAddress = "sofia@lantern.example" } };
 			Assert.Equal("2", this.Service().GetContacts(ref request, Info()));
-			Assert.Equal(new[] { "Melissa Pearce", "Sarah Whiting" }, Names(request.Contacts).Take(2));
+			Assert.Equal(new[] { "Mira Pike", "Sofia Wren" }, Names(request.Contacts).Take(2));
 			Assert.Equal(8, request.Contacts.Length);
 		}
 
@@ -110,12 +110,12 @@ namespace Tests
 			ContactsRequest request = Request(null, start: 2, batch: 5);
 			Assert.Null(this.Service().GetContactsFromCompany(ref request, Info(), "22222222-0000-0000-0000-000000000001"));
 			Assert.Equal(2, request.TotalContacts);
-			Assert.Equal(new[] { "Jonathan Sommer" }, Names(request.Contacts));
+			Assert.Equal(new[] { "Jonas Stroud" }, Names(request.Contacts));
 
 			request = Request(null, start: 1, batch: 1);
 			Assert.Null(this.Service("group").GetContactsFromGroup(ref request, Info(), "33333333-0000-0000-0000-000000000001"));
 			Assert.Equal(2, request.TotalContacts);
-			Assert.Equal(new[] { "Allison Mikola" }, Names(request.Contacts));
+			Assert.Equal(new[] { "Ada Moreno" }, Names(request.Contacts));
 		}
 
 		[Fact]
@@ -123,7 +123,7 @@ namespace Tests
 		{
 			CompanyRequest companies = new CompanyRequest();
 			Assert.Null(this.Service().GetCompanies(ref companies, Info()));
-			Assert.Equal(new[] { "Circle Photography" }, companies.Companies.Select(c => c.Name));
+			Assert.Equal(new[] { "Lantern Optics" }, companies.Companies.Select(c => c.Name));
 			GroupRequest groups = new GroupRequest();
 			Assert.Null(this.Service().GetGroups(ref groups, Info()));
 			Assert.Equal(new[] { "Customers", "Suppliers" }, groups.Groups.Select(g => g.Name));
@@ -146,14 +146,14 @@ namespace Tests
 		[Fact]
 		public void CreateContactReturnsDuplicatesUnlessDuplicateCheckingIsOff()
 		{
-			CreateContactRequest request = new CreateContactRequest { FullName = "allison mikola" };
+			CreateContactRequest request = new CreateContactRequest { FullName = "ada moreno" };
 			Assert.Equal(Guid.Empty, this.Service().CreateContact(ref request, Info()));
-			Assert.Equal(Allison, request.DupeContacts.Single().ID.ToString());
+			Assert.Equal(Ada, request.DupeContacts.Single().ID.ToString());
 			Assert.Equal(6, this.Saved.Element("contacts").Elements().Count());
 
 			string db = File.ReadAllText(Path.Combine(this.DataPath, "Test.xml")).Replace("<preferences>", "<preferences><preference name=\"GENERAL/DUPLICATECHECKING/ENABLE\" value=\"False\" />");
 			File.WriteAllText(Path.Combine(this.DataPath, "NoDupes.xml"), db);
-			request = new CreateContactRequest { FullName = "allison mikola" };
+			request = new CreateContactRequest { FullName = "ada moreno" };
 			Assert.NotEqual(Guid.Empty, this.Service().CreateContact(ref request, Info(database: "NoDupes")));
 			Assert.Null(request.DupeContacts);
 		}
@@ -161,23 +161,23 @@ namespace Tests
 		[Fact]
 		public void GetContactsByEmailMatchesAnyEmailFieldElseGivesMyRecord()
 		{
-			Assert.Equal(new[] { "Jonathan Sommer" }, Names(this.Service().GetContactsByEmail("JON@home.example", Info())));
-			Assert.Equal(new[] { "Chris Huffman" }, Names(this.Service().GetContactsByEmail("", Info())));
-			Assert.Equal(new[] { "Chris Huffman" }, Names(this.Service().GetContactsByEmail("nobody@x.example", Info())));
+			Assert.Equal(new[] { "Jonas Stroud" }, Names(this.Service().GetContactsByEmail("JONAS@home.example", Info())));
+			Assert.Equal(new[] { "Casey Hart" }, Names(this.Service().GetContactsByEmail("", Info())));
+			Assert.Equal(new[] { "Casey Hart" }, Names(this.Service().GetContactsByEmail("nobody@x.example", Info())));
 		}
 
 		[Fact]
 		public void QueryContainingSearchesLastNameThenFirstNameAndNarrows()
 		{
-			ContactsRequest request = Request("Mer");
+			ContactsRequest request = Request("Rou");
 			this.Service().QueryContaining(ref request, Info());
-			Assert.Equal(new[] { "Jonathan Sommer" }, Names(request.Contacts));
-			request = Request("Melissa Zzz");
+			Assert.Equal(new[] { "Jonas Stroud" }, Names(request.Contacts));
+			request = Request("Mira Zzz");
 			this.Service().QueryContaining(ref request, Info());
-			Assert.Equal(new[] { "Melissa Pearce" }, Names(request.Contacts));
+			Assert.Equal(new[] { "Mira Pike" }, Names(request.Contacts));
 			request = Request("Jon o");
 			this.Service().QueryContaining(ref request, Info());
-			Assert.Equal(new[] { "Jonathan Sommer" }, Names(request.Contacts));
+			Assert.Equal(new[] { "Jonas Stroud" }, Names(request.Contacts));
 		}
 
 		[Fact]

@@ -15,7 +15,7 @@ namespace Tests
 	public abstract class ServiceFixture
 	{
 		protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "apfw-" + Guid.NewGuid().ToString("N"));
-		protected const string Allison = "11111111-0000-0000-0000-000000000002";
+		protected const string Ada = "11111111-0000-0000-0000-000000000002";
 
 		protected ServiceFixture()
 		{
@@ -27,7 +27,7 @@ namespace Tests
 		protected static string Encrypt(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
 
 		/// <summary>The encrypted "host|database|user|password" a client sends, the password encrypted itself.</summary>
-		protected static string Info(string user = "Chris Huffman", string password = "secret", string database = "Test") =>
+		protected static string Info(string user = "Casey Hart", string password = "secret", string database = "Test") =>
 			Encrypt("localhost|" + database + "|" + user + "|" + Encrypt(password));
 
 		/// <summary>The service as one request of the given session sees it.</summary>

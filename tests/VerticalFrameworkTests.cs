@@ -17,7 +17,7 @@ namespace Tests
 		{
 			Assert.Equal("Sample Vertical", this.host.Text);
 			Assert.Equal(16, this.host.Icon.Width);
-			this.host.Text = "ACT! - Sales";
+			this.host.Text = "CRM - Sales";
 			Assert.Equal("Sample Vertical - Sales", this.host.Text);
 			Assert.Equal(new[] { "Menus", "Supplemental menus", "Dialogs" }, this.plugin.ProviderCache.Values.Cast<BaseProvider>().Select(p => p.Name));
 			this.host.Explorer.ResetBars();
@@ -28,7 +28,7 @@ namespace Tests
 		[Fact]
 		public void LogonToAnUntaggedDatabaseCreatesTheContentUnderTheLockAndTagsIt()
 		{
-			this.host.LogOn("Chris Huffman", "secret", "Test");
+			this.host.LogOn("Casey Hart", "secret", "Test");
 			Assert.Equal(new[] { "TBL_CONTACT", "Orders" }, this.host.ActFramework.Tables.GetTables(RecordType.Contact).Select(t => t.Name));
 			Assert.Equal("SAMPLE", this.Preference("VERTICAL/SOLUTION"));
 			Assert.Equal("1.1", this.Preference("VERTICAL/SCHEMAVERSION"));
@@ -56,7 +56,7 @@ namespace Tests
 			ActFramework other = new ActFramework();
 			other.LogOn("Betty Browse", "look", "localhost", "Test");
 			other.Database.LockDatabase(DatabaseLockReason.AddField);
-			this.host.LogOn("Chris Huffman", "secret", "Test");
+			this.host.LogOn("Casey Hart", "secret", "Test");
 			Assert.Equal(ContentManager.FailureResult.DbLockUnattainable, this.failures.Last());
 			Assert.Equal(2, messageBoxes.Count);
 			Assert.Null(this.Preference("VERTICAL/SOLUTION"));
@@ -68,7 +68,7 @@ namespace Tests
 		{
 			this.WriteTaggedDatabase();
 			string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ACT/Log Files/Tagged.log");
-			this.host.LogOn("Chris Huffman", "secret", "Tagged");
+			this.host.LogOn("Casey Hart", "secret", "Tagged");
 			Assert.Equal("1.1", this.Preference("VERTICAL/SCHEMAVERSION"));
 			Assert.Contains("CUST_Orders", this.Db.Tables.Select(t => t.TableName));
 			Assert.Empty(this.Db.Commands);
@@ -100,7 +100,7 @@ namespace Tests
 		{
 			this.host.LogOn("Betty Browse", "look", "Test");
 			CommandBarControl[] reports = this.Menu("act-ui://com.act/application/menu/reports").SubItems;
-			Assert.Equal(new[] { Orders, "act-ui://com.act/application/menu/reports/contactreport", "act-ui://sample/reports/ordersfile" }, reports.Select(c => c.Command));
+			Assert.Equal(new[] { Orders, "act-ui://sample/reports/ordersfile" }, reports.Select(c => c.Command));
 			Assert.True(reports[0].HasSeparator);
 			Assert.NotNull(reports[0].Icon);
 			Assert.Equal("Orders Report", reports[0].Text);
@@ -108,7 +108,7 @@ namespace Tests
 			Assert.True(this.Menu(Website).Enabled);
 			this.host.LogOff();
 
-			this.host.LogOn("Chris Huffman", "secret", "Test");
+			this.host.LogOn("Casey Hart", "secret", "Test");
 			StringWriter output = new StringWriter();
 			Console.SetOut(output);
 			Assert.True(this.host.RunCommand(Orders));
@@ -138,7 +138,7 @@ namespace Tests
 		public void UnloadDetachesTheHostsEvents()
 		{
 			this.host.UnloadPlugins();
-			this.host.LogOn("Chris Huffman", "secret", "Test");
+			this.host.LogOn("Casey Hart", "secret", "Test");
 			Assert.Null(this.Preference("VERTICAL/SOLUTION"));
 			this.host.Explorer.ResetBars();
 			Assert.Null(this.Menu(Orders));

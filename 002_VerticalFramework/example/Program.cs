@@ -25,7 +25,7 @@ namespace SampleVertical
 			Console.WriteLine("Loaded: window title \"" + host.Text + "\", icon " + (host.Icon != null ? host.Icon.Width + "x" + host.Icon.Height : "none"));
 			Console.WriteLine("Trace log: " + Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ACT/Log Files/Sample Vertical"));
 
-			host.LogOn("Chris Huffman", "secret", database);
+			host.LogOn("Casey Hart", "secret", database);
 			Console.WriteLine("Logged on to " + database + ": window title \"" + host.Text + "\"");
 			Describe(host);
 
@@ -42,11 +42,11 @@ namespace SampleVertical
 			Console.WriteLine("Logged off; menu items:");
 			PrintMenus(host);
 
-			host.LogOn("Chris Huffman", "secret", database);
+			host.LogOn("Casey Hart", "secret", database);
 			Console.WriteLine("Logged on again: schema version " + Preference(host, "VERTICAL/SCHEMAVERSION"));
 			host.LogOff();
 
-			host.CreateDatabase(database + "New", "Chris Huffman", "secret");
+			host.CreateDatabase(database + "New", "Casey Hart", "secret");
 			Console.WriteLine("Created database " + database + "New:");
 			Describe(host);
 			host.LogOff();
