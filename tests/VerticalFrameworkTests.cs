@@ -50,6 +50,7 @@ namespace Tests
 			this.host.LogOn("Betty Browse", "look", "Test");
 			Assert.Equal(ContentManager.FailureResult.PermissionDenied, Assert.Single(this.failures));
 			Assert.Single(messageBoxes);
+			Assert.False(this.plugin.UpdateManager.ShowProgress);
 			Assert.Null(this.Preference("VERTICAL/SOLUTION"));
 			this.host.LogOff();
 
@@ -59,6 +60,7 @@ namespace Tests
 			this.host.LogOn("Casey Hart", "secret", "Test");
 			Assert.Equal(ContentManager.FailureResult.DbLockUnattainable, this.failures.Last());
 			Assert.Equal(2, messageBoxes.Count);
+			Assert.False(this.plugin.UpdateManager.ShowProgress);
 			Assert.Null(this.Preference("VERTICAL/SOLUTION"));
 			Assert.Empty(this.Db.Commands);
 		}
@@ -121,7 +123,10 @@ namespace Tests
 			this.host.LogOff();
 			Assert.False(this.Menu(Orders).Enabled);
 			Assert.False(this.Menu(Website).Enabled);
+			Assert.False(this.Menu("act-ui://sample/reports/ordersfile").Enabled);
 			Assert.False(this.host.RunCommand(Website));
+			this.host.LogOn("Casey Hart", "secret", "Test");
+			Assert.True(this.Menu("act-ui://sample/reports/ordersfile").Enabled);
 		}
 
 		[Fact]
@@ -137,9 +142,13 @@ namespace Tests
 		[Fact]
 		public void UnloadDetachesTheHostsEvents()
 		{
+			this.WriteTaggedDatabase();
 			this.host.UnloadPlugins();
-			this.host.LogOn("Casey Hart", "secret", "Test");
-			Assert.Null(this.Preference("VERTICAL/SOLUTION"));
+			this.host.LogOn("Casey Hart", "secret", "Tagged");
+			Assert.Equal("1.0", this.Preference("VERTICAL/SCHEMAVERSION"));
+			this.host.UpdateDatabase();
+			Assert.Equal("1.0", this.Preference("VERTICAL/SCHEMAVERSION"));
+			Assert.Equal("CRM - Tagged", this.host.Text);
 			this.host.Explorer.ResetBars();
 			Assert.Null(this.Menu(Orders));
 		}

@@ -439,14 +439,16 @@ namespace Vertical.Framework
 		//called from other classes out of ContentManager scope
 		internal virtual void ProcessProvider(BaseProvider provider, object sdkEntity)
 		{
-			// During logoff the first menu provider is run once with every item disabled; the flag
-			// is cleared before recursing so the inner call takes the normal path.
+			// During logoff every menu provider is run once with every item disabled; the flag
+			// is cleared while recursing so the inner call takes the normal path, and BeforeLogoff
+			// clears it once all have run.
 			if(LoggingOff && provider.Adapter is IMenuAdapter)
 			{
 				LoggingOff = false;
 				((IMenuAdapter)provider.Adapter).DisableAllMenuItems = true;
 				ProcessProvider(provider, sdkEntity);
 				((IMenuAdapter)provider.Adapter).DisableAllMenuItems = false;
+				LoggingOff = true;
 				return;
 			}
 
@@ -608,6 +610,8 @@ namespace Vertical.Framework
 				// BeforeLogoff is removed here as well, because actApp_AfterLogon attaches it
 				// after each logon.
 				ActApplication.BeforeLogoff -= new EventHandler(actApp_BeforeLogoff);
+				ActApplication.AfterDBUpdate -= new Act.UI.ActApplication.onAfterDBUpdate(actApp_AfterDBUpdate);
+				ActApplication.TextChanged -= new EventHandler(ActApplication_TextChanged);
 				ActApplication_TextChanged(null, null);
 			}
 			catch(Exception err)
@@ -632,6 +636,7 @@ namespace Vertical.Framework
 			{
 				LoggingOff = true;
 				this.MenuContentNeeded(false);
+				LoggingOff = false;
 				// Clears the cached tag so the next logon checks the database again.
 				isVerticalDB = false;
 			}

@@ -101,6 +101,7 @@ namespace Vertical.Framework.SchemaUpdate
 			this.ShowProgress = !silent;
 			contentManager.LoadContentProviders(this.SelectProviders(true));
 			contentManager.DBContentNeeded();
+			this.ShowProgress = false;
 			if (contentManager.IsVerticalDB())
 				this.SchemaVersion = contentManager.LatestVersion;
 		}
@@ -110,6 +111,7 @@ namespace Vertical.Framework.SchemaUpdate
 			this.ShowProgress = true;
 			contentManager.LoadContentProviders(this.SelectProviders(true));
 			contentManager.DBContentNeeded();
+			this.ShowProgress = false;
 		}
 
 		public void ProcessDatabaseUpdates()
