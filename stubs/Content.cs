@@ -94,9 +94,9 @@ namespace Act.Framework
 			return element;
 		}
 
-		object ReadAttribute(XElement element)
+		object ReadAttribute(FieldProperty property, XElement element)
 		{
-			switch (Parse<FieldProperty>(element, "property"))
+			switch (property)
 			{
 				case FieldProperty.Precision:
 					return new DecimalPrecisionAttribute((int)element.Attribute("left"), (int)element.Attribute("right"));
@@ -170,7 +170,10 @@ namespace Act.Framework
 				field.SetColumnName((string)f.Attribute("column"));
 				field.SetTableName((string)f.Attribute("table"));
 				foreach (XElement a in f.Elements("attribute"))
-					field.Attributes[Parse<FieldProperty>(a, "property")] = this.ReadAttribute(a);
+				{
+					FieldProperty property = Parse<FieldProperty>(a, "property");
+					field.Attributes[property] = this.ReadAttribute(property, a);
+				}
 				this.Fields.Add(field);
 			}
 			foreach (XElement t in this.Items("templates"))
