@@ -32,6 +32,9 @@ namespace Tests
 			var vehicles = this.Db.SubEntities.Single();
 			Assert.Equal(new object[] { "Vehicles", "Vehicles", Act.Framework.CustomEntities.ParentEntity.Contact, true, "Vehicles a contact owns" },
 				new object[] { vehicles.Name, vehicles.DisplayName, vehicles.Parent, vehicles.IsDefineFields, vehicles.Description });
+			CloseTraceLog();
+			Assert.Contains("Custom Sub Entity display name must be unique", File.ReadAllText(TraceLog));
+			Assert.Contains("description", File.ReadAllText(TraceLog));
 		}
 
 		[Fact]
@@ -61,6 +64,9 @@ namespace Tests
 			Assert.Equal(FieldDataType.Note, this.Field("Vehicle Make").FieldDataType);
 			Assert.Equal(FieldDataType.Integer, this.Field("Order No.").FieldDataType);
 			Assert.Equal(4, this.Db.Fields.Count);
+			this.Run(new SampleFieldProvider(Xml("<fields><field name=\"Plate\" recordtype=\"Contact\" fielddatatype=\"character\" tablename=\"TBL_CONTACT\" />"
+				+ "<field name=\"Plate\" recordtype=\"Contact\" fielddatatype=\"note\" tablename=\"TBL_CONTACT\" /></fields>"), SampleContentManager.Resources));
+			Assert.Equal(FieldDataType.Note, this.Field("Plate").FieldDataType);
 		}
 
 		[Fact]

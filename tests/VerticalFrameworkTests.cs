@@ -23,6 +23,22 @@ namespace Tests
 			this.host.Explorer.ResetBars();
 			CloseTraceLog();
 			Assert.Contains("Menu content entered", File.ReadAllText(TraceLog));
+
+			// Providers of equal priority are both kept, ordered by name.
+			BaseProvider second = new SampleVertical.SampleDialogProvider(SampleVertical.SampleContentManager.Content("Dialogs"), SampleVertical.SampleContentManager.Resources),
+				first = new SampleVertical.SampleDialogProvider(SampleVertical.SampleContentManager.Content("Dialogs"), SampleVertical.SampleContentManager.Resources);
+			second.SetName("Second");
+			first.SetName("First");
+			second.SetPriority(0);
+			first.SetPriority(0);
+			this.plugin.LoadContentProviders(new[] { second, first });
+			Assert.Equal(new[] { "First", "Second", "Menus", "Supplemental menus", "Dialogs" }, this.plugin.ProviderCache.Values.Cast<BaseProvider>().Select(p => p.Name));
+
+			// A log that cannot be opened is skipped, without the listener tracing into itself.
+			VerticalTraceListener unopenable = new VerticalTraceListener("Sample\0Vertical", "Trace.log");
+			System.Diagnostics.Trace.Listeners.Add(unopenable);
+			System.Diagnostics.Trace.WriteLine("not written");
+			System.Diagnostics.Trace.Listeners.Remove(unopenable);
 		}
 
 		[Fact]
@@ -42,6 +58,25 @@ namespace Tests
 			Assert.False(progress.Visible);
 			Assert.True(this.Menu(Orders).Enabled);
 			Assert.Empty(this.failures);
+
+			// A second run finds the stripped table; a table without a name is only traced.
+			SampleVertical.SampleTableProvider tables = new SampleVertical.SampleTableProvider(SampleVertical.SampleContentManager.Content("Tables"), SampleVertical.SampleContentManager.Resources);
+			this.plugin.ProcessProvider(tables, null);
+			Assert.Equal(new[] { "TBL_CONTACT", "Orders" }, this.host.ActFramework.Tables.GetTables(RecordType.Contact).Select(t => t.Name));
+			Assert.Equal(2, tables.Cast<object>().Count());
+			Assert.Equal(2, tables.Cast<object>().Count());
+			VerticalTraceListener.TraceSwitch.Level = System.Diagnostics.TraceLevel.Error;
+			try
+			{
+				this.plugin.ProcessProvider(new SampleVertical.SampleTableProvider(new System.Xml.XmlDocument { InnerXml = "<tables><table recordtype=\"Contact\" /></tables>" }, SampleVertical.SampleContentManager.Resources), null);
+			}
+			finally
+			{
+				VerticalTraceListener.TraceSwitch.Level = System.Diagnostics.TraceLevel.Off;
+			}
+			CloseTraceLog();
+			Assert.Contains("Name and/or record type was null", File.ReadAllText(TraceLog));
+			Assert.DoesNotContain("NullReferenceException", File.ReadAllText(TraceLog));
 		}
 
 		[Fact]
@@ -127,6 +162,9 @@ namespace Tests
 			Assert.False(this.host.RunCommand(Website));
 			this.host.LogOn("Casey Hart", "secret", "Test");
 			Assert.True(this.Menu("act-ui://sample/reports/ordersfile").Enabled);
+			// Menus are built once per logon, logoff and bar reset, however many times the user logs on.
+			CloseTraceLog();
+			Assert.Equal(6, File.ReadAllText(TraceLog).Split(new[] { "Menu content entered" }, StringSplitOptions.None).Length - 1);
 		}
 
 		[Fact]

@@ -128,7 +128,7 @@ namespace Vertical.Framework
 		
 		/// <summary>
 		/// The provider is its own enumerator, so there is one shared cursor; call Reset before
-		/// enumerating again.
+		/// enumerating again with MoveNext. GetEnumerator resets it.
 		/// </summary>
 		public virtual bool MoveNext()
 		{
@@ -167,15 +167,15 @@ namespace Vertical.Framework
 				{
 
 					// Any failure, including a null DescriptorType or an out-of-range cursor,
-					// becomes InvalidOperationException without its cause.
-					ex.ToString();
+					// becomes InvalidOperationException with its cause inside.
+					throw new InvalidOperationException(ex.Message, ex);
 				}
-				throw new InvalidOperationException();
 			}
 		}
 
 		public virtual IEnumerator GetEnumerator()
 		{
+			this.Reset();
 			return this;
 		}
 	}

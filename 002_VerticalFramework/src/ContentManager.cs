@@ -136,9 +136,14 @@ namespace Vertical.Framework
                 command.CommandTimeout = 3600;
 				
 				CommandProcessor cp = new CommandProcessor();
-				cp.ExecuteNonQuery(command);
-				
-				command.Dispose();
+				try
+				{
+					cp.ExecuteNonQuery(command);
+				}
+				finally
+				{
+					command.Dispose();
+				}
 				// OLE DB views are switched off while content is created and switched back on in
 				// ResetSQL, so the two calls must stay paired around the provider run.
 				SwitchOleDB(false);
@@ -537,7 +542,7 @@ namespace Vertical.Framework
 				//FYI, Listeners can be the best thing in the world for debuging
 				//but can also hang up your app for minutes on every method call
 				//so only turn on when you have a problem you can reproduce
-				Trace.Listeners.Add(TraceListener);
+				Trace.Listeners.Add(traceListener = TraceListener);
 				
 				if(VerticalTraceListener.TraceSwitch.TraceVerbose)
 					Trace.WriteLine("ContentManager.OnLoad");
@@ -613,6 +618,8 @@ namespace Vertical.Framework
 				ActApplication.AfterDBUpdate -= new Act.UI.ActApplication.onAfterDBUpdate(actApp_AfterDBUpdate);
 				ActApplication.TextChanged -= new EventHandler(ActApplication_TextChanged);
 				ActApplication_TextChanged(null, null);
+				Trace.Listeners.Remove(traceListener);
+				traceListener.Close();
 			}
 			catch(Exception err)
 			{
@@ -696,10 +703,16 @@ namespace Vertical.Framework
 			// NewDbCreated stays true only while the new database is populated and tagged, so
 			// DBContentNeeded skips its SQL setup during that time.
 			this.NewDbCreated = true;
-            UpdateManager.ProcessNewDatabase();
-            this.UpdateManager.SchemaVersion = this.LatestVersion;
-			TagDB();
-			this.NewDbCreated = false;
+			try
+			{
+				UpdateManager.ProcessNewDatabase();
+				this.UpdateManager.SchemaVersion = this.LatestVersion;
+				TagDB();
+			}
+			finally
+			{
+				this.NewDbCreated = false;
+			}
 		}
 				
 		protected void Explorer_BarsReset(object sender, EventArgs e)
@@ -800,6 +813,9 @@ namespace Vertical.Framework
 				if(VerticalTraceListener.TraceSwitch.TraceVerbose)
 					Trace.WriteLine("ContentManager.actApp_BeforeLogoff");
 			
+				// BeforeLogoff is detached after it runs and re-attached in actApp_AfterLogon, so it
+				// fires once per logoff.
+				ActApplication.BeforeLogoff -= new EventHandler(actApp_BeforeLogoff);
 				ActApplication.AfterLogon += new EventHandler(actApp_AfterLogon);
 
 				this.BeforeLogoff();
@@ -821,6 +837,7 @@ namespace Vertical.Framework
 		bool ResetMenus;
         bool LoggingOff;
 		private SortedList providerCache;
+		private VerticalTraceListener traceListener;
 		protected ActApplication actApplication;
 		protected ActFramework actFramework;
 		private bool newDbCreated;
@@ -849,14 +866,12 @@ namespace Vertical.Framework
 			}
 			else if(y_key.Priority == x_key.Priority)
 			{
-				// With different names and equal priority the result is y's priority, so the order
-				// depends on its sign, and a zero priority makes two different providers equal.
-				result = y_key.Priority;
+				// With different names and equal priority the names give the order.
+				result = string.CompareOrdinal(x_key.ProviderName, y_key.ProviderName);
 			}
 			else
 			{
-				// Subtraction can overflow for priorities far apart, such as int.MinValue and 1.
-				result = x_key.Priority - y_key.Priority;
+				result = x_key.Priority.CompareTo(y_key.Priority);
 			}
 
 			return result;

@@ -158,6 +158,7 @@ namespace Vertical.Framework
       string sVersionNum = "11.1.0." + sBuildNum;
 
       int k = 1;
+      sHotfix = string.Empty;
 
       if (HotfixResMan != null)
       {
@@ -189,6 +190,7 @@ namespace Vertical.Framework
             RegistryKey software = hklm.OpenSubKey(@"Software\Act\Install");
 
             InstallPath = (string)software.GetValue("InstallPath");
+            software.Close();
 
             string hotfix = InstallPath + @"\" + HotfixAssemblyname;
 

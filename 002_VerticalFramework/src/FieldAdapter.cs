@@ -156,7 +156,7 @@ namespace Vertical.Framework
 				else
 				{
 					string parsedDataType = (string) values["fielddatatype"];
-					FieldDataType newDataType = (FieldDataType) Enum.Parse(typeof(FieldDataType), parsedDataType);
+					FieldDataType newDataType = (FieldDataType) Enum.Parse(typeof(FieldDataType), parsedDataType, true);
 					if(newDataType == FieldDataType.Note)
 					{
 						if(field.FieldDataType == FieldDataType.Character
@@ -282,8 +282,8 @@ namespace Vertical.Framework
 			return true;
 		}
 		/// <summary>
-		/// If building the descriptor fails, fd stays null and the later attribute and save calls
-		/// throw, which the caller catches.
+		/// If building the descriptor fails, the error is traced and rethrown to the caller, so
+		/// the field is not saved.
 		/// </summary>
 		private Act.Framework.Database.FieldDescriptor CreateDBField(FieldDescriptor fieldDescriptor, string strFieldName, string strDisplayName, string strTableName, string recordtype, FieldDataType dataType, object isReadOnly, object allowEmpty, object isTracked, object isPrimary)
 		{
@@ -324,6 +324,7 @@ namespace Vertical.Framework
 			{
 				if(VerticalTraceListener.TraceSwitch.TraceError)
 					Trace.WriteLine("error creating Act.FieldDescriptor: " + ex);
+				throw;
 			}
 
 			//Determine if the data-type supports "Mask" attribute
@@ -413,13 +414,15 @@ namespace Vertical.Framework
 		{
 			try
 			{
-				// A null template from a failed create throws here and is only traced.
+				// A null template from a failed create throws here; it is traced and rethrown, so the
+				// field is not reported as added.
 				ContentManager.ActFramework.Templates.Save(template);
 			}
 			catch(System.Exception ex)
 			{
 				if(VerticalTraceListener.TraceSwitch.TraceError)
 					Trace.WriteLine ("CreateTemplateField error: " + ex);
+				throw;
 			}
 		}
 

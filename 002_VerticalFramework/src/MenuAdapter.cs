@@ -156,6 +156,7 @@ namespace Vertical.Framework
                     Microsoft.Win32.RegistryKey localMachine = Microsoft.Win32.Registry.LocalMachine;
                     Microsoft.Win32.RegistryKey key = localMachine.OpenSubKey(@"Software\Act\Install");
                     installPath = (string)key.GetValue("InstallPath");
+                    key.Close();
                 }
                 return installPath;
             }

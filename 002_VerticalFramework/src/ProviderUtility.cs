@@ -39,11 +39,13 @@ namespace Vertical.Framework
 			{
         XmlDocument Doc = null;
 
-        Stream strm = manager.Assembly.GetManifestResourceStream(strFileName);
-        Doc = new XmlDocument();
-        // Removing the resolver stops the embedded XML from fetching external entities or DTDs.
-        Doc.XmlResolver = null;
-				Doc.Load(strm);
+        using (Stream strm = manager.Assembly.GetManifestResourceStream(strFileName))
+        {
+          Doc = new XmlDocument();
+          // Removing the resolver stops the embedded XML from fetching external entities or DTDs.
+          Doc.XmlResolver = null;
+          Doc.Load(strm);
+        }
 
         return Doc;
 			}

@@ -101,8 +101,7 @@ namespace Vertical.Framework
 			}
 			catch(Exception e)
 			{
-				// Every error is swallowed here, so a failed entity produces no trace output.
-				e.ToString();
+				System.Diagnostics.Trace.WriteLine("Error adding Sub Entity : " + e.Message);
 			}
 			
 		}

@@ -67,14 +67,14 @@ namespace Vertical.Framework
 					// are always written.
 					if (VerticalTraceListener.TraceSwitch.TraceError)
 						System.Diagnostics.Trace.WriteLine( "Error Adding Table:" + ( string ) tableProperties[ "name" ] + "Name and/or record type was null; table was not created", Act.Shared.Diagnostics.TraceCategory.Configuration.ToString() );
+					return;
 				}
 			}
 			catch (Exception ex)
 			{
 				string message = "Error adding Table";
-				// If CreatePropertyCollection itself threw, tableProperties is still null here and
-				// this lookup throws from inside the catch.
-				if (tableProperties[ "name" ] != null)
+				// If CreatePropertyCollection itself threw, tableProperties is still null here.
+				if (tableProperties != null && tableProperties[ "name" ] != null)
 				{
 					message += ": " + tableProperties[ "name" ].ToString();
 				}
@@ -88,6 +88,13 @@ namespace Vertical.Framework
 
 		private Act.Framework.Database.TableDescriptor CreateTable(string strTableName, Act.Framework.RecordType recordType)
 		{
+			// The prefix is stripped before the search, as the table is saved without it. For
+			// example "CUST_Orders" is saved and found as "Orders".
+			if (strTableName.StartsWith("CUST_"))
+			{
+				strTableName = strTableName.Replace("CUST_", string.Empty);
+			}
+
 			// Only tables of the same record type are searched, so the same name under another
 			// record type is still created.
 			TableDescriptorCollection tableDescCol = ContentManager.ActFramework.Tables.GetTables(recordType);
@@ -107,12 +114,6 @@ namespace Vertical.Framework
 			
 			if (existingTable == null)
 			{
-				// The prefix is stripped only for a new table, so a name matched above keeps its
-				// prefix. For example "CUST_Orders" is saved as "Orders".
-				if (strTableName.StartsWith("CUST_"))
-				{
-					strTableName = strTableName.Replace("CUST_", string.Empty);
-				}
 				existingTable = new Act.Framework.Database.TableDescriptor(strTableName, recordType);
 				ContentManager.ActFramework.Tables.Save(existingTable, strTableName);
 			}

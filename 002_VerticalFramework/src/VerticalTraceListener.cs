@@ -98,8 +98,11 @@ namespace Vertical.Framework
 		{
 			get
 			{
-				if (traceStream == null)
+				// While the log is being opened, a trace of the failure to open it re-enters here and
+				// is skipped.
+				if (traceStream == null && !opening)
 				{
+					opening = true;
 					try
 					{
 						string traceDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),@"ACT\Log Files\" + VerticalName);
@@ -138,6 +141,10 @@ namespace Vertical.Framework
 					{
 						Trace.WriteLine(ex);
 					}
+					finally
+					{
+						opening = false;
+					}
 				}
 
 				return traceStream;
@@ -145,5 +152,6 @@ namespace Vertical.Framework
 		}
 
 		private StreamWriter traceStream;
+		private bool opening;
 	}
 }
