@@ -116,6 +116,20 @@ namespace Tests
 			Assert.Null(this.Service("group").GetContactsFromGroup(ref request, Info(), "33333333-0000-0000-0000-000000000001"));
 			Assert.Equal(2, request.TotalContacts);
 			Assert.Equal(new[] { "Ada Moreno" }, Names(request.Contacts));
+
+			// In one session, each company and group gives its own members, all of them with batch size -1.
+			request = Request(null);
+			Assert.Null(this.Service().GetContactsFromCompany(ref request, Info(), "22222222-0000-0000-0000-000000000002"));
+			Assert.Equal(new[] { "Sofia Wren" }, Names(request.Contacts));
+			request = Request(null);
+			Assert.Null(this.Service().GetContactsFromGroup(ref request, Info(), "33333333-0000-0000-0000-000000000001"));
+			Assert.Equal(new[] { "Ada Moreno", "Sofia Wren" }, Names(request.Contacts));
+			request = Request(null);
+			Assert.Null(this.Service().GetContactsFromGroup(ref request, Info(), "33333333-0000-0000-0000-000000000002"));
+			Assert.Equal(new[] { "Mira Pike" }, Names(request.Contacts));
+			request = Request(null);
+			Assert.Null(this.Service().GetContacts(ref request, Info()));
+			Assert.Equal(6, request.TotalContacts);
 		}
 
 		[Fact]

@@ -441,12 +441,13 @@ public class APFWHistoryService : System.Web.Services.WebService
             savedlookuptype = (ColumnLookupSortType)Session["SavedLookupType"];
          }
 
-         if (!savedlookuptype.Equals(request.LookupType) || strSearchString != request.SearchString)
+         if (!savedlookuptype.Equals(request.LookupType) || strSearchString != request.SearchString || Session["SavedLookupGuid"] != null)
          {
             CustomSessionManager.CurrentLookup = null;
          }
          Session["SavedLookupType"] = request.LookupType;
          Session["SearchString"] = request.SearchString;
+         Session["SavedLookupGuid"] = null;
 
          bool sortChanged = false;
          if (Session["SortColumn"] != null)
@@ -577,12 +578,13 @@ public class APFWHistoryService : System.Web.Services.WebService
             savedlookuptype = (ColumnLookupSortType)Session["SavedLookupType"];
          }
 
-         if (!savedlookuptype.Equals(request.LookupType) || strSearchString != request.SearchString)
+         if (!savedlookuptype.Equals(request.LookupType) || strSearchString != request.SearchString || Session["SavedLookupGuid"] as string != companyGuid)
          {
             CustomSessionManager.CurrentLookup = null;
          }
          Session["SavedLookupType"] = request.LookupType;
          Session["SearchString"] = request.SearchString;
+         Session["SavedLookupGuid"] = companyGuid;
 
          bool sortChanged = false;
          if (Session["SortColumn"] != null)
@@ -620,6 +622,11 @@ public class APFWHistoryService : System.Web.Services.WebService
          }
 
          request.TotalContacts = lookupResults.Count;
+
+         if (request.BatchSize.Equals(-1) && lookupResults != null)
+         {
+            request.BatchSize = lookupResults.Count;
+         }
 
          List<OutlookContact> returnResults = new List<OutlookContact>(request.BatchSize);
 
@@ -694,12 +701,13 @@ public class APFWHistoryService : System.Web.Services.WebService
             savedlookuptype = (ColumnLookupSortType)Session["SavedLookupType"];
          }
 
-         if (!savedlookuptype.Equals(request.LookupType) || strSearchString != request.SearchString)
+         if (!savedlookuptype.Equals(request.LookupType) || strSearchString != request.SearchString || Session["SavedLookupGuid"] as string != groupGuid)
          {
             CustomSessionManager.CurrentLookup = null;
          }
          Session["SavedLookupType"] = request.LookupType;
          Session["SearchString"] = request.SearchString;
+         Session["SavedLookupGuid"] = groupGuid;
 
          bool sortChanged = false;
          if (Session["SortColumn"] != null)
@@ -737,6 +745,11 @@ public class APFWHistoryService : System.Web.Services.WebService
          }
 
          request.TotalContacts = lookupResults.Count;
+
+         if (request.BatchSize.Equals(-1) && lookupResults != null)
+         {
+            request.BatchSize = lookupResults.Count;
+         }
 
          List<OutlookContact> returnResults = new List<OutlookContact>(request.BatchSize);
 
@@ -1178,6 +1191,7 @@ public class APFWHistoryService : System.Web.Services.WebService
       RegistryKey actInstall = localMachine.OpenSubKey(@"SOFTWARE\ACT\Install");
 
       string programFilesPath = (string)actInstall.GetValue("InstallPath");
+      actInstall.Close();
       string adminXmlPath = Path.Combine(programFilesPath, @"PadFiles\Admin.xml");
       if (File.Exists(adminXmlPath))
       {
@@ -1379,8 +1393,9 @@ public class APFWHistoryService : System.Web.Services.WebService
             request.TotalContacts = contacts.Length;
          }
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+         returnmessage = GetMessageForException(ex);
       }
 
       return returnmessage;
