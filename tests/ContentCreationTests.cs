@@ -33,8 +33,9 @@ namespace Tests
 			Assert.Equal(new object[] { "Vehicles", "Vehicles", Act.Framework.CustomEntities.ParentEntity.Contact, true, "Vehicles a contact owns" },
 				new object[] { vehicles.Name, vehicles.DisplayName, vehicles.Parent, vehicles.IsDefineFields, vehicles.Description });
 			CloseTraceLog();
-			Assert.Contains("Custom Sub Entity display name must be unique", File.ReadAllText(TraceLog));
-			Assert.Contains("description", File.ReadAllText(TraceLog));
+			string log = File.ReadAllText(TraceLog);
+			Assert.Contains("Custom Sub Entity display name must be unique", log);
+			Assert.Contains("description", log);
 		}
 
 		[Fact]

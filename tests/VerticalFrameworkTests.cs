@@ -4,6 +4,7 @@ using System.Linq;
 using Act.Framework;
 using Act.UI;
 using Act.UI.Core;
+using SampleVertical;
 using Vertical.Framework;
 using Vertical.Framework.SchemaUpdate.UI;
 using Xunit;
@@ -25,8 +26,8 @@ namespace Tests
 			Assert.Contains("Menu content entered", File.ReadAllText(TraceLog));
 
 			// Providers of equal priority are both kept, ordered by name.
-			BaseProvider second = new SampleVertical.SampleDialogProvider(SampleVertical.SampleContentManager.Content("Dialogs"), SampleVertical.SampleContentManager.Resources),
-				first = new SampleVertical.SampleDialogProvider(SampleVertical.SampleContentManager.Content("Dialogs"), SampleVertical.SampleContentManager.Resources);
+			BaseProvider second = new SampleDialogProvider(SampleContentManager.Content("Dialogs"), SampleContentManager.Resources),
+				first = new SampleDialogProvider(SampleContentManager.Content("Dialogs"), SampleContentManager.Resources);
 			second.SetName("Second");
 			first.SetName("First");
 			second.SetPriority(0);
@@ -60,7 +61,7 @@ namespace Tests
 			Assert.Empty(this.failures);
 
 			// A second run finds the stripped table; a table without a name is only traced.
-			SampleVertical.SampleTableProvider tables = new SampleVertical.SampleTableProvider(SampleVertical.SampleContentManager.Content("Tables"), SampleVertical.SampleContentManager.Resources);
+			SampleTableProvider tables = new SampleTableProvider(SampleContentManager.Content("Tables"), SampleContentManager.Resources);
 			this.plugin.ProcessProvider(tables, null);
 			Assert.Equal(new[] { "TBL_CONTACT", "Orders" }, this.host.ActFramework.Tables.GetTables(RecordType.Contact).Select(t => t.Name));
 			Assert.Equal(2, tables.Cast<object>().Count());
@@ -68,15 +69,16 @@ namespace Tests
 			VerticalTraceListener.TraceSwitch.Level = System.Diagnostics.TraceLevel.Error;
 			try
 			{
-				this.plugin.ProcessProvider(new SampleVertical.SampleTableProvider(new System.Xml.XmlDocument { InnerXml = "<tables><table recordtype=\"Contact\" /></tables>" }, SampleVertical.SampleContentManager.Resources), null);
+				this.plugin.ProcessProvider(new SampleTableProvider(new System.Xml.XmlDocument { InnerXml = "<tables><table recordtype=\"Contact\" /></tables>" }, SampleContentManager.Resources), null);
 			}
 			finally
 			{
 				VerticalTraceListener.TraceSwitch.Level = System.Diagnostics.TraceLevel.Off;
 			}
 			CloseTraceLog();
-			Assert.Contains("Name and/or record type was null", File.ReadAllText(TraceLog));
-			Assert.DoesNotContain("NullReferenceException", File.ReadAllText(TraceLog));
+			string log = File.ReadAllText(TraceLog);
+			Assert.Contains("Name and/or record type was null", log);
+			Assert.DoesNotContain("NullReferenceException", log);
 		}
 
 		[Fact]
