@@ -76,7 +76,7 @@ namespace Vertical.Framework
 						string traceMessage = "Error creating activitytype";
 						if(attribCol["name"]!=null)
 						{
-							traceMessage += ": " + (string)attribCol["name"].ToString();
+							traceMessage += ": " + attribCol["name"].ToString();
 						}
 						else
 						{
@@ -126,7 +126,7 @@ namespace Vertical.Framework
 				string traceMessage = "Error creating activitytype";
 				if(attribCol["name"]!=null)
 				{
-					traceMessage += ": " + (string)attribCol["name"].ToString();
+					traceMessage += ": " + attribCol["name"].ToString();
 				}
 				traceMessage += " : " + ex.Message;
 				Trace.WriteLine(traceMessage);

@@ -47,10 +47,9 @@ namespace Vertical.Framework
 		/// </summary>
 		public ActivitySeriesItem[] GetSeriesItems()
 		{
-			ActivitySeriesDescriptor currDescriptor = this ;
 			// Keeps only the properties whose type is XmlElement, which by
 			// ActivitySeriesPropertyDescriptor means the "activitytype" child.
-			PropertyDescriptorCollection props = currDescriptor.GetProperties(new Attribute[] { new ActivitySeriesType () });
+			PropertyDescriptorCollection props = this.GetProperties(new Attribute[] { new ActivitySeriesType () });
 			System.Collections.Generic.List<ActivitySeriesItem> items = new System.Collections.Generic.List<ActivitySeriesItem>( props.Count );
 			foreach (PropertyDescriptor pd in props)
 			{

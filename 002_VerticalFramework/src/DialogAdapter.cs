@@ -59,14 +59,14 @@ namespace Vertical.Framework
         // is attached.
         if (dialogDescriptor.DialogId.Equals(this.HelpAboutDialogId))
         {
-          this.ModifuHelpAboutDialogDescriptor(dialogDescriptor);
+          this.ModifyHelpAboutDialogDescriptor(dialogDescriptor);
         }
 
         IBrandableDialog dlg = (IBrandableDialog)dialogDescriptor.SDKEntity;
         // The branding is attached only if the SDK dialog's id matches the descriptor's id.
         if (dialogDescriptor.DialogId.Equals(dlg.DialogId))
         {
-          ((IBrandableDialog)dialogDescriptor.SDKEntity).BrandingDescriptor = dialogDescriptor;
+          dlg.BrandingDescriptor = dialogDescriptor;
         }
       }
       catch(Exception ex)
@@ -99,7 +99,7 @@ namespace Vertical.Framework
       }
     }
 
-    private void ModifuHelpAboutDialogDescriptor(DialogDescriptor helpAboutDialogDescr)
+    private void ModifyHelpAboutDialogDescriptor(DialogDescriptor helpAboutDialogDescr)
     {
       PropertyDescriptor pd = helpAboutDialogDescr.GetProperties()["ProductInfo"];
 
@@ -135,7 +135,7 @@ namespace Vertical.Framework
       string sRelCode = string.Empty;
       
       if (arrColl.Length > 2)
-        sRelCode = arrColl[2].ToString();
+        sRelCode = arrColl[2];
       else
         sRelCode = "81";
 
@@ -147,7 +147,6 @@ namespace Vertical.Framework
       // A trailing letter is removed from the build number, for example "81a" gives "81".
       if (bIsChar)
       {
-        int i = Convert.ToInt32(cLast);
         sBuildNum = sRelCode.Substring(0, sRelCode.Length - 1);
       }
       else  

@@ -125,8 +125,7 @@ namespace Vertical.Framework
 			if (fieldDescriptor.AllPropertiesHaveValues("name", "recordtype", "fielddatatype", "tablename"))
 			{
 				string recordType = (string) values["recordtype"];
-				Enum parsedEnum = (Enum) Enum.Parse(typeof (FieldDataType), (string) values["fielddatatype"], true);
-				FieldDataType dataType = (FieldDataType) parsedEnum;
+				FieldDataType dataType = (FieldDataType) Enum.Parse(typeof (FieldDataType), (string) values["fielddatatype"], true);
 				tablename = (string) values["tablename"];
 				fieldname = (string) values["name"];
 

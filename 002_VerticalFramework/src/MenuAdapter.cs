@@ -227,8 +227,7 @@ namespace Vertical.Framework
         {
             get
             {
-                string[] strArray1 = new string[] { "text", "tooltip", "parenturn", "position", "separator", "icon", "command" };
-                return strArray1;
+                return new string[] { "text", "tooltip", "parenturn", "position", "separator", "icon", "command" };
             }
         }
 

@@ -73,10 +73,10 @@ namespace Vertical.Framework
                 }
                 if (pickListProperties["editlist"] != null)
                 {
-                    bool edtable = true;
+                    bool editable = true;
                     string editlist = pickListProperties["editlist"].ToString();
-                    bool.TryParse(editlist, out edtable);
-                    pickList.IsEditable = edtable;
+                    bool.TryParse(editlist, out editable);
+                    pickList.IsEditable = editable;
                 }
 
                 // Item and database failures are traced separately so one failure does not stop

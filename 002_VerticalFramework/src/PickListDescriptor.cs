@@ -41,7 +41,6 @@ namespace Vertical.Framework
 
     private PickListItem CreatePickListItem(PropertyDescriptor pd)
     {
-      PickListItem result = null;
       System.Xml.XmlNode node = (System.Xml.XmlNode)pd.GetValue(this);
       System.Xml.XmlAttributeCollection xList = node.Attributes;
 
@@ -51,9 +50,7 @@ namespace Vertical.Framework
       // the same type. Parsing ignores case.
       PickListType type = (PickListType) Enum.Parse(typeof(PickListType), (string)RetrieveProperty("type"), true);
 
-      result = new PickListItem(value, type);
-
-      return result;
+      return new PickListItem(value, type);
     }
   }
 }

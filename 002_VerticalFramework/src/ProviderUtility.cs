@@ -64,18 +64,18 @@ namespace Vertical.Framework
     {
       string[] resourceNames = type.Assembly.GetManifestResourceNames();
       int i = 0;
-      bool b = false;
+      bool found = false;
 
-      while ((!b) && (i < resourceNames.Length))
+      while ((!found) && (i < resourceNames.Length))
       {
         // The name must match exactly, including case, as base name plus ".resources".
         if (resourceNames[i] == baseName + ".resources")
-          b = true;
+          found = true;
 
         i++;
       }
 
-      return b;
+      return found;
     }
   }
 }

@@ -94,12 +94,12 @@ namespace Vertical.Framework
             }
           }
 
-          filePath = CopyFile((String) h["filename"], (SupplementalType) suppType);
+          filePath = CopyFile((String) h["filename"], suppType);
         
           if (this.ContentManager.ActFramework.SynchronizationManager.IsSyncEnabled)
           {
             // Now, add the file to the sync log. We need to determine the correct suppFileType based on the SupplementalFile type
-            SupplementalFileType suppFileType = (SupplementalFileType) Enum.Parse(typeof(SupplementalFileType), Enum.GetName(typeof(SupplementalType), suppType).ToString());
+            SupplementalFileType suppFileType = (SupplementalFileType) Enum.Parse(typeof(SupplementalFileType), Enum.GetName(typeof(SupplementalType), suppType));
 
             this.ContentManager.ActFramework.SynchronizationManager.AddFileToSyncLogs(filePath, suppFileType, SyncOperationType.Install);
           }
@@ -172,7 +172,6 @@ namespace Vertical.Framework
     /// <returns>BinaryReader</returns>
     private BinaryReader GetEmbeddedFile(SupplementalType suppType, String strFileName)
     {
-      BinaryReader br = null;
       // Resources are read from the assembly of the concrete subclass, so the packaged files must
       // be embedded there.
       Assembly assembly = this.GetType().Module.Assembly;
@@ -182,9 +181,7 @@ namespace Vertical.Framework
       Stream stream = assembly.GetManifestResourceStream(this.ResourceLocation);
 
       // Create a new BinaryReader from the stream.
-      br = new BinaryReader(stream);
-    
-      return br;
+      return new BinaryReader(stream);
     }
 
     /// <summary>
@@ -252,8 +249,6 @@ namespace Vertical.Framework
 
     private void SetLayoutAsCurrentLayout(string FileName)
     {
-      FileInfo fi = new FileInfo(FileName);
-
       Act.UI.LayoutDesigner.LayoutFileInfo insLFI = 
         Act.UI.LayoutDesigner.LayoutFileInfo.CreateLayoutFileInfo(FileName);
 

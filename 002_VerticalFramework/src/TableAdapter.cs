@@ -59,7 +59,7 @@ namespace Vertical.Framework
 					
 					this.CreateTable(tableName, recType);
 					
-					System.Diagnostics.Trace.WriteLine("Added Table: " + ((string)tableProperties["name"]).ToString(), Act.Shared.Diagnostics.TraceCategory.Configuration.ToString());
+					System.Diagnostics.Trace.WriteLine("Added Table: " + tableName, Act.Shared.Diagnostics.TraceCategory.Configuration.ToString());
 				}
 				else
 				{

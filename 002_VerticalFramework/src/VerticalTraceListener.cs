@@ -20,7 +20,7 @@ namespace Vertical.Framework
 		/// Rollover threshold in bytes; a log longer than this is renamed and a new file is started
 		/// when the stream is first opened.
 		/// </summary>
-		private const int OneMeg = 800000;
+		private const int RolloverLength = 800000;
 		private string verticalName;
 
 		protected override void Dispose(bool disposing)
@@ -119,7 +119,7 @@ namespace Vertical.Framework
 						// length is the existing log size.
 						FileStream stream = logFile.OpenWrite();
 
-						if (stream.Length > OneMeg)
+						if (stream.Length > RolloverLength)
 						{
 							string newLogName = GetFileTime(logFile.FullName);
 							// The stream must be closed before the move, or the file is still in
