@@ -615,8 +615,7 @@ public class APFWHistoryService : System.Web.Services.WebService
          else
          {
             Guid id = new Guid(companyGuid);
-            Act.Framework.MutableEntities.MutableEntity company = GetCompanyFromGuid(ActFramework, id);
-            Company foundCompany = company as Company;
+            Company foundCompany = GetCompanyFromGuid(ActFramework, id) as Company;
             lookupResults = foundCompany.GetContacts(null);
             CustomSessionManager.CurrentLookup = lookupResults;
          }
@@ -738,8 +737,7 @@ public class APFWHistoryService : System.Web.Services.WebService
          else
          {
             Guid id = new Guid(groupGuid);
-            Act.Framework.MutableEntities.MutableEntity group = GetGroupFromGuid(ActFramework, id);
-            Group foundGroup = group as Group;
+            Group foundGroup = GetGroupFromGuid(ActFramework, id) as Group;
             lookupResults = foundGroup.GetContacts(null);
             CustomSessionManager.CurrentLookup = lookupResults;
          }
@@ -1098,7 +1096,7 @@ public class APFWHistoryService : System.Web.Services.WebService
          string emailAddressColumnName = "ANY_ADDRESS";
          string customEntityTableName = "Contact";
          string customFieldColumnName = "Any E-mail Field";
-         DomainEnum stringDataType = (DomainEnum)Enum.Parse(typeof(DomainEnum), "String");
+         DomainEnum stringDataType = DomainEnum.String;
          CriteriaColumn colToCheck = null;
          if (colToCheck == null)
          {
@@ -1562,7 +1560,6 @@ public class APFWHistoryService : System.Web.Services.WebService
                      ContactLookup nameLookup = framework.Lookups.LookupContactsNarrow(nameCriteria.ToArray(), emailLookup);
                      if (nameLookup != null)
                      {
-                        results = null;
                         results = nameLookup.GetContacts(null);
                         if (results.Count > 0 && results.Count == 1)
                         {
